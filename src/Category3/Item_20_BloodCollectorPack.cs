@@ -151,7 +151,7 @@ namespace CallaDex.Items.Category3
             _shieldExpireCoroutine = StartCoroutine(CExpireShield(ShieldDuration));
 
             // HUD 노출
-            IconSpriteSet icons = IconLoader.GetSprites(Id);
+            IconSpriteSet icons = IconLoader.GetSprites(Item_20_BloodCollectorPack.Id);
             CustomBuffHud.ShowBuff(Owner, "BloodCollector_Shield", icons.miniIcon, ShieldDuration, (int)ShieldDuration);
         }
 

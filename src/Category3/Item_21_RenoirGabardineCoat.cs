@@ -173,7 +173,7 @@ namespace CallaDex.Items.Category3
             }
 
             // HUD 노출
-            IconSpriteSet icons = IconLoader.GetSprites(Id);
+            IconSpriteSet icons = IconLoader.GetSprites(Item_21_RenoirGabardineCoat.Id);
             CustomBuffHud.ShowBuff(Owner, "Gabardine_Burst", icons.miniIcon, BuffDuration, 1);
         }
 

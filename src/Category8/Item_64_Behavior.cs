@@ -109,7 +109,7 @@ namespace CallaDex.Items.Category8
 
             // A map containing a BlackMarket.Collector object never pays out, whatever its enemies
             // or type.
-            bool _isBlackMarket = UnityEngine.Object.FindObjectOfType<BlackMarket.Collector>() != null;
+            bool _isBlackMarket = UnityEngine.Object.FindObjectOfType<Level.BlackMarket.Collector>() != null;
             bool hasEnemies = map.waveContainer != null && map.waveContainer.GetAllSpawnedEnemiesCount() > 0;
 
             // Beyond that check, the map qualifies if spawned enemies are still counted or if the
@@ -118,7 +118,7 @@ namespace CallaDex.Items.Category8
             {
                 if (!_tookHpDamageInThisMap)
                 {
-                    GameData.Currency.gold.Earn(GoldReward);
+                    Data.GameData.Currency.gold.Earn(GoldReward);
                     // Consumed by HandleMapLoaded, so the attack buff starts on the next map
                     // rather than on this one.
                     _pendingNextMapBuff = true;

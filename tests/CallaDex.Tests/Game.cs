@@ -1,0 +1,45 @@
+// Loads the plug-in once, as the mod loader does, and builds stand-in players for the tests.
+using System.Linq;
+using Characters;
+using Characters.Gear.Items;
+using Characters.Player;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CallaDex.Tests
+{
+    public static class Game
+    {
+        private static readonly object _lock = new object();
+        private static bool _loaded;
+
+        public static void Load()
+        {
+            lock (_lock)
+            {
+                if (_loaded) return;
+                new GameObject("BepInEx").AddComponent<Plugin>();
+                _loaded = true;
+            }
+        }
+
+        public static Character Player()
+        {
+            Load();
+            var player = new GameObject("Player").AddComponent<Character>();
+            new PlayerComponents(player);
+            return player;
+        }
+
+        /// <summary>Builds the registered item and puts it in the player's inventory, then runs a frame.</summary>
+        public static Item Equip(Character player, string name)
+        {
+            Item item = CustomItems.CustomItems.Items.Single(r => r.name == name).CreateItem();
+            player.playerComponents.inventory.item.TryEquip(item);
+            StandInLoop.Step(0.1f);
+            return item;
+        }
+    }
+}
