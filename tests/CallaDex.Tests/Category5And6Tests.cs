@@ -1,0 +1,67 @@
+using CallaDex.Core;
+using Characters;
+using Characters.Actions;
+using Characters.Gear.Items;
+using Characters.Gear.Quintessences;
+using Characters.Gear.Weapons;
+using Characters.Stat;
+using UnityEngine;
+using Xunit;
+
+namespace CallaDex.Tests
+{
+    public class Category5And6Tests
+    {
+        private static bool HasBuff(Character c, string key) => c.GetComponent<BuffHudView>() != null && c.GetComponent<BuffHudView>().buffs.ContainsKey(key);
+
+        private static void Discard(Character c, Item item) => c.playerComponents.inventory.item.Discard(item);
+
+        private static Weapon Skull(Character c, int slot, Weapon.Category category)
+        {
+            var w = new GameObject("Skull").AddComponent<Weapon>();
+            w.category = category;
+            c.playerComponents.inventory.weapon.Equip(slot, w);
+            return w;
+        }
+
+        [Fact]
+        public void MirrorFlowerGivesAttackOnlyWithSkullsOfDifferentTypes()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_37_MirrorFlower");
+            Assert.Equal(1.25, player.stat.GetFinal(Kind.SwapCooldownSpeed), 3);
+            Skull(player, 0, Weapon.Category.Power);
+            Skull(player, 1, Weapon.Category.Power);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Skull(player, 1, Weapon.Category.Speed);
+            Assert.Equal(1.25, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Assert.True(HasBuff(player, "MirrorFlower_Bonus"));
+
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SwapCooldownSpeed), 3);
+            Assert.False(HasBuff(player, "MirrorFlower_Bonus"));
+        }
+
+        [Fact]
+        public void IntertwinedTimeCutsSkillCooldownsWhenEssenceIsUsed()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_38_IntertwinedTime");
+            Assert.Equal(1.3, player.stat.GetFinal(Kind.EssenceCooldownSpeed), 3);
+            var skill = new GameObject("Skill").AddComponent<Action>();
+            skill.cooldown.time = new Characters.Cooldowns.Time(5f);
+            Skull(player, 0, Weapon.Category.Power).currentSkills.Add(new SkillInfo { action = skill });
+            var essence = new GameObject("Essence").AddComponent<Quintessence>();
+            player.playerComponents.inventory.quintessence.Equip(essence);
+            skill.cooldown.time.Consume();
+            essence.Use();
+            Assert.Equal(3.5f, skill.cooldown.time.remainTime, 3);
+
+            Discard(player, item);
+            essence.Use();
+            Assert.Equal(3.5f, skill.cooldown.time.remainTime, 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.EssenceCooldownSpeed), 3);
+        }
+    }
+}
