@@ -63,5 +63,43 @@ namespace CallaDex.Tests
             Assert.Equal(3.5f, skill.cooldown.time.remainTime, 3);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.EssenceCooldownSpeed), 3);
         }
+            [Fact]
+        public void ResonantVibrationGivesTheSharedTypesBonus()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_39_ResonantVibration");
+            Skull(player, 0, Weapon.Category.Balance);
+            Skull(player, 1, Weapon.Category.Balance);
+            Assert.Equal(1.45, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Skull(player, 1, Weapon.Category.Speed);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Skull(player, 0, Weapon.Category.Speed);
+            Assert.Equal(1.25, player.stat.GetFinal(Kind.MovementSpeed), 3);
+
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            Assert.False(HasBuff(player, "ResonantVibration_Buff"));
+        }
+
+        [Fact]
+        public void ForcedEntanglementCutsStandbySkullCooldownsAndSpeedsAttacksForFiveSeconds()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_40_ForcedEntanglement");
+            var skill = new GameObject("Skill").AddComponent<Action>();
+            skill.cooldown.time = new Characters.Cooldowns.Time(5f);
+            skill.cooldown.time.Consume();
+            Skull(player, 0, Weapon.Category.Power).currentSkills.Add(new SkillInfo { action = skill });
+            Skull(player, 1, Weapon.Category.Speed);
+            player.playerComponents.inventory.weapon.NextWeapon(true);
+            Assert.Equal(3f, skill.cooldown.time.remainTime, 3);
+            Assert.Equal(1.35, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            StandInLoop.Run(5.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+
+            player.playerComponents.inventory.weapon.NextWeapon(true);
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+        }
     }
 }
