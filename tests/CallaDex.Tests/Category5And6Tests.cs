@@ -101,5 +101,37 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
         }
+            [Fact]
+        public void ToTheBoundKingGivesMagicAttackPerTenSecondsOfEssenceCooldown()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_41_ToTheBoundKing");
+            var essence = new GameObject("Essence").AddComponent<Quintessence>();
+            essence.cooldown.time = new Characters.Cooldowns.Time(35f);
+            player.playerComponents.inventory.quintessence.Equip(essence);
+            Assert.Equal(1.3, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Assert.False(HasBuff(player, "ToTheBoundKing_Buff"));
+        }
+
+        [Fact]
+        public void KaleidoscopeSumsSkullRaritiesUpToTheCap()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_42_Kaleidoscope");
+            Skull(player, 0, Weapon.Category.Power).rarity = Rarity.Rare;
+            Skull(player, 1, Weapon.Category.Power);
+            Assert.Equal(1.4, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            var legendary = new GameObject("Skull").AddComponent<Weapon>();
+            legendary.rarity = Rarity.Legendary;
+            player.playerComponents.inventory.weapon.Equip(0, legendary);
+            player.playerComponents.inventory.weapon.Equip(1, legendary);
+            Assert.Equal(2.2, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+        }
     }
 }
