@@ -133,5 +133,26 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
         }
+            [Fact]
+        public void EnemyBreakthroughRefundsHalfTheSwapCooldownAfterTwoSkills()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_43_EnemyBreakthrough");
+            Assert.Equal(1.3, player.stat.GetFinal(Kind.SwapCooldownSpeed), 3);
+            var weapons = player.playerComponents.inventory.weapon;
+            Skull(player, 0, Weapon.Category.Power);
+            Skull(player, 1, Weapon.Category.Speed);
+            weapons.SetSwapCooldown(10f);
+            weapons.NextWeapon(true);
+            var skill = new GameObject("Skill").AddComponent<Action>();
+            skill.type = Action.Type.Skill;
+            player.StartAction(skill);
+            player.StartAction(skill);
+            weapons.Tick(5.1f);
+            Assert.True(weapons.swapReady);
+
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SwapCooldownSpeed), 3);
+        }
     }
 }
