@@ -154,5 +154,32 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.SwapCooldownSpeed), 3);
         }
+            [Fact]
+        public void PieceOfFateAmplifiesDamageAfterEssenceUseAndGivesAttackWhileItCools()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_44_PieceOfFate");
+            Assert.Equal(1.5, player.stat.GetFinal(Kind.EssenceCooldownSpeed), 3);
+            var essence = new GameObject("Essence").AddComponent<Quintessence>();
+            essence.cooldown.time = new Characters.Cooldowns.Time(10f);
+            player.playerComponents.inventory.quintessence.Equip(essence);
+            essence.Use();
+            StandInLoop.Step(0.1f);
+            Assert.Equal(1.6, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            var enemy = new GameObject("Enemy").AddComponent<Character>();
+            Assert.Equal(12.5, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+            StandInLoop.Run(8f);
+            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+            essence.cooldown.time.Tick(10f);
+            StandInLoop.Step(0.1f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+
+            essence.Use();
+            StandInLoop.Step(0.1f);
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.EssenceCooldownSpeed), 3);
+            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+        }
     }
 }
