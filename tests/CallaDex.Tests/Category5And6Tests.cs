@@ -181,5 +181,25 @@ namespace CallaDex.Tests
             Assert.Equal(1.0, player.stat.GetFinal(Kind.EssenceCooldownSpeed), 3);
             Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
         }
+            [Fact]
+        public void SeventhMagicBulletBlocksUnforcedSwapsAndAmplifiesDamage()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_45_TheSeventhMagicBullet");
+            var weapons = player.playerComponents.inventory.weapon;
+            Skull(player, 0, Weapon.Category.Power);
+            Skull(player, 1, Weapon.Category.Speed);
+            weapons.ResetSwapCooldown();
+            Assert.False(weapons.NextWeapon());
+            Assert.Equal(0, weapons.currentIndex);
+            Assert.True(weapons.NextWeapon(true));
+            Assert.Equal(1.4, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            var enemy = new GameObject("Enemy").AddComponent<Character>();
+            Assert.Equal(12.5, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+
+            Discard(player, item);
+            Assert.True(weapons.NextWeapon());
+            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+        }
     }
 }
