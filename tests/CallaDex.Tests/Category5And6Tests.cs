@@ -201,5 +201,47 @@ namespace CallaDex.Tests
             Assert.True(weapons.NextWeapon());
             Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
         }
+            private static Character Enemy() => new GameObject("Enemy").AddComponent<Character>();
+
+        private static Damage Hit(Character player) => new Damage(player, 10, Damage.MotionType.Basic);
+
+        [Fact]
+        public void BurningIntellectRaisesMagicAttackAndCriticalChanceOnBurningTargets()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_46_BurningIntellect");
+            Assert.Equal(1.15, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            double chance = -1;
+            player.onGiveDamage.Add(100, (ITarget t, ref Damage d) => { chance = d.criticalChance; return false; });
+            var enemy = Enemy();
+            player.Attack(enemy, Hit(player));
+            Assert.Equal(0, chance, 3);
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Burn));
+            player.Attack(enemy, Hit(player));
+            Assert.Equal(0.2, chance, 3);
+
+            Discard(player, item);
+            player.Attack(enemy, Hit(player));
+            Assert.Equal(0, chance, 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+        }
+
+        [Fact]
+        public void MidwinterNightmareKeepsAFreezeForOneMoreHitOncePerEightSeconds()
+        {
+            var player = Game.Player();
+            Game.Equip(player, "GalvoNix_47_MidwinterNightsNightmare");
+            var enemy = Enemy();
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Freeze) { duration = 20f });
+            player.Attack(enemy, Hit(player));
+            Assert.True(enemy.status.freezed);
+            player.Attack(enemy, Hit(player));
+            Assert.False(enemy.status.freezed);
+
+            StandInLoop.Run(8.1f);
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Freeze));
+            player.Attack(enemy, Hit(player));
+            Assert.True(enemy.status.freezed);
+        }
     }
 }
