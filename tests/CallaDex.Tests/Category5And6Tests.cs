@@ -243,5 +243,37 @@ namespace CallaDex.Tests
             player.Attack(enemy, Hit(player));
             Assert.True(enemy.status.freezed);
         }
+            [Fact]
+        public void HeatedHammerStunsAPoisonedEnemyOnTheSixthBasicHit()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_48_HeatedHammer");
+            var enemy = Enemy();
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison) { duration = 30f });
+            for (int i = 0; i < 5; i++) player.Attack(enemy, Hit(player));
+            Assert.False(enemy.status.stuned);
+            player.Attack(enemy, Hit(player));
+            Assert.True(enemy.status.stuned);
+
+            Discard(player, item);
+            StandInLoop.Run(10.1f);
+            for (int i = 0; i < 6; i++) player.Attack(enemy, Hit(player));
+            Assert.False(enemy.status.stuned);
+        }
+
+        [Fact]
+        public void WholeBloodFlaskAmplifiesBleedByTheTargetsMissingHealth()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_49_WholeBloodFlask");
+            var enemy = Enemy();
+            enemy.health.currentHealth = 50;
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed));
+            Assert.Equal(37, enemy.health.currentHealth, 3);
+
+            Discard(player, item);
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed));
+            Assert.Equal(27, enemy.health.currentHealth, 3);
+        }
     }
 }
