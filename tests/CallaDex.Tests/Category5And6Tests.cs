@@ -275,5 +275,38 @@ namespace CallaDex.Tests
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed));
             Assert.Equal(27, enemy.health.currentHealth, 3);
         }
+            [Fact]
+        public void MillenniumHearthStacksSkillCooldownSpeedPerBurnForFiveSeconds()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_50_MillenniumHearth");
+            var enemy = Enemy();
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Burn));
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Burn));
+            Assert.Equal(1.3, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            StandInLoop.Run(5.1f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Burn));
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+        }
+
+        [Fact]
+        public void ApproachingRuinAmplifiesDamageOnAnImmuneTargetForFiveSeconds()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_51_ApproachingRuin");
+            var enemy = Enemy();
+            enemy.status.unstoppable.value = true;
+            Assert.False(enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Crowd_Control)));
+            Assert.Equal(12.5, player.Attack(enemy, Hit(player)), 3);
+            StandInLoop.Run(5.1f);
+            Assert.Equal(10, player.Attack(enemy, Hit(player)), 3);
+
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.StatusAilment));
+            Discard(player, item);
+            Assert.Equal(10, player.Attack(enemy, Hit(player)), 3);
+        }
     }
 }
