@@ -1,0 +1,87 @@
+// Tests of the items of categories 3 and 4: each equipped through the plug-in's definition, driven
+// by the stand-in game's events, and its effect undone on discard.
+using CallaDex.Core;
+using Characters;
+using Characters.Gear.Items;
+using Characters.Stat;
+using UnityEngine;
+using Xunit;
+
+namespace CallaDex.Tests
+{
+    public class Category3And4Tests
+    {
+        private static Character Enemy() => new GameObject("Enemy").AddComponent<Character>();
+
+        private static void Hit(Character target, double damage) =>
+            Enemy().Attack(target, new Damage(null, damage, Damage.MotionType.Basic));
+
+        private static void Discard(Character player, Item item) =>
+            player.playerComponents.inventory.item.Discard(item);
+
+        [Fact]
+        public void PhysicalInterferenceBarrierShieldsOnMapEntryAndSpeedsUpWhileItLasts()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_19_PhysicalInterferenceBarrier");
+            Services.Service.Instance.levelManager.EnterMap(new Level.Map());
+            Assert.Equal(10, player.health.shield.amount, 3);
+            Assert.Equal(1.15, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Equal(1.15, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            StandInLoop.Run(5.2f);
+            Assert.False(player.health.shield.hasAny);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+
+            Services.Service.Instance.levelManager.EnterMap(new Level.Map());
+            Discard(player, item);
+            Assert.False(player.health.shield.hasAny);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+        }
+
+        [Fact]
+        public void BloodCollectorPackShieldsOncePerMapBelowFortyPercent()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_20_BloodCollectorPack");
+            player.health.currentHealth = 50;
+            Assert.False(player.health.shield.hasAny);
+            player.health.currentHealth = 40;
+            Assert.Equal(15, player.health.shield.amount, 3);
+            StandInLoop.Run(15.2f);
+            Assert.False(player.health.shield.hasAny);
+            player.health.currentHealth = 30;
+            Assert.False(player.health.shield.hasAny);
+            Services.Service.Instance.levelManager.EnterMap(new Level.Map());
+            player.health.currentHealth = 29;
+            Assert.True(player.health.shield.hasAny);
+
+            Discard(player, item);
+            Assert.False(player.health.shield.hasAny);
+        }
+
+        [Fact]
+        public void RenoirGabardineCoatBuffsWhenAHitBreaksTheShieldWithCooldown()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_21_RenoirGabardineCoat");
+            player.health.shield.AddOrUpdate("s", 5);
+            Hit(player, 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Hit(player, 3);
+            Assert.Equal(1.5, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(0.7, player.stat.GetFinal(Kind.TakingDamage), 3);
+            StandInLoop.Run(5.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            player.health.shield.AddOrUpdate("s", 1);
+            Hit(player, 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            StandInLoop.Run(5f);
+            player.health.shield.AddOrUpdate("s", 1);
+            Hit(player, 3);
+            Assert.Equal(1.5, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+        }
+    }
+}
