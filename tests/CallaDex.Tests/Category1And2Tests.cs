@@ -1,0 +1,83 @@
+using CallaDex.Core;
+using Characters;
+using Characters.Stat;
+using UnityEngine;
+using Xunit;
+using Action = Characters.Actions.Action;
+
+namespace CallaDex.Tests
+{
+    public class Category1And2Tests
+    {
+        private static bool HasBuff(Character c, string key) => c.GetComponent<BuffHudView>().buffs.ContainsKey(key);
+
+        private static Action Act(Action.Type type)
+        {
+            var a = new GameObject("Action").AddComponent<Action>();
+            a.type = type;
+            return a;
+        }
+
+        private static Character Enemy() => new GameObject("Enemy").AddComponent<Character>();
+
+        private static double Hit(Character p, Character e, Damage.MotionType m = Damage.MotionType.Basic, double dmg = 10)
+            => p.Attack(e, new Damage(p, dmg, m));
+
+        [Fact]
+        public void FadedWatchCaseGivesSpeedAndAlternationBuffsThenUndoesOnDiscard()
+        {
+            var p = Game.Player();
+            var item = Game.Equip(p, "GalvoNix_01_FadedWatchCase");
+            Assert.Equal(1.1, p.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            p.StartAction(Act(Action.Type.Attack));
+            StandInLoop.Run(1f);
+            p.StartAction(Act(Action.Type.Skill));
+            Assert.Equal(1.3, p.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            p.StartAction(Act(Action.Type.Attack));
+            Assert.Equal(1.3, p.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            StandInLoop.Run(3.2f);
+            Assert.Equal(1.1, p.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+
+            p.StartAction(Act(Action.Type.Skill));
+            p.StartAction(Act(Action.Type.Attack));
+            p.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Assert.Empty(p.GetComponent<BuffHudView>().buffs);
+        }
+
+        [Fact]
+        public void HesedAddsExtraBonusOnlyWhileAttacksAreBalanced()
+        {
+            var p = Game.Player();
+            var item = Game.Equip(p, "GalvoNix_02_Hesed");
+            Assert.Equal(1.4, p.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.True(HasBuff(p, "Hesed_Balance"));
+            var skew = new Values(new Value(Category.Constant, Kind.PhysicalAttackDamage, 2));
+            p.stat.AttachValues(skew);
+            StandInLoop.Step(0.1f);
+            Assert.Equal(1.15, p.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Assert.False(HasBuff(p, "Hesed_Balance"));
+            p.stat.DetachValues(skew);
+            p.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.MagicAttackDamage), 3);
+        }
+
+        [Fact]
+        public void DefilementAmplifiesFirstHitAfterIdleThenCoolsDown()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            Game.Equip(p, "GalvoNix_03_Defilement");
+            StandInLoop.Step(0.1f);
+            Assert.True(HasBuff(p, "Defilement_Ready"));
+            Assert.Equal(13.5, Hit(p, e), 3);
+            Assert.Equal(10, Hit(p, e), 3);
+            StandInLoop.Run(2f);
+            Assert.Equal(10, Hit(p, e), 3);
+            StandInLoop.Run(3.5f);
+            Assert.Equal(13.5, Hit(p, e), 3);
+        }
+    }
+}
