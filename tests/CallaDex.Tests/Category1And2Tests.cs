@@ -79,5 +79,41 @@ namespace CallaDex.Tests
             StandInLoop.Run(3.5f);
             Assert.Equal(13.5, Hit(p, e), 3);
         }
+
+        [Fact]
+        public void NyxDivergenceAmplifiesSkillCastWhileAllSkillsWereReady()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            var skill = Act(Action.Type.Skill);
+            skill.cooldown.time = new Characters.Cooldowns.Time(5f);
+            var weapon = new GameObject("Skull").AddComponent<Characters.Gear.Weapons.Weapon>();
+            weapon.currentSkills.Add(new Characters.Gear.Weapons.SkillInfo { action = skill });
+            p.playerComponents.inventory.weapon.Equip(0, weapon);
+            Game.Equip(p, "GalvoNix_04_NyxDivergence");
+            Assert.True(HasBuff(p, "NyxDivergence_Ready"));
+            skill.cooldown.time.Consume();
+            p.StartAction(skill);
+            Assert.Equal(13, Hit(p, e, Damage.MotionType.Skill), 3);
+            Assert.Equal(10, Hit(p, e, Damage.MotionType.Basic), 3);
+            p.EndAction(skill);
+            StandInLoop.Step(0.1f);
+            Assert.False(HasBuff(p, "NyxDivergence_Ready"));
+            Assert.Equal(10, Hit(p, e, Damage.MotionType.Skill), 3);
+        }
+
+        [Fact]
+        public void GrudgeLedgerStacksOnFiveBasicHitsAndResetsOnOtherTarget()
+        {
+            var p = Game.Player();
+            Character e = Enemy(), other = Enemy();
+            Game.Equip(p, "GalvoNix_06_GrudgeLedger");
+            for (int i = 0; i < 10; i++) Hit(p, e, dmg: 1);
+            Assert.Equal(2, p.GetComponent<BuffHudView>().buffs["GrudgeLedger_Vengeance"].number);
+            Assert.Equal(13, Hit(p, e, Damage.MotionType.Skill), 3);
+            Hit(p, other, dmg: 1);
+            Assert.Equal(10, Hit(p, e, Damage.MotionType.Skill), 3);
+            Assert.False(HasBuff(p, "GrudgeLedger_Vengeance"));
+        }
     }
 }
