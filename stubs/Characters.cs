@@ -179,6 +179,8 @@ namespace Characters
                         default: points += v.value; break;
                     }
                 }
+            // A chance has no base to scale: its percent points add to it.
+            if (kind == Stat.Kind.CriticalChance) return (constant + points) * factor;
             return constant * (1 + points) * factor;
         }
 

@@ -9,7 +9,7 @@ namespace CallaDex.Tests
 {
     public class Category1And2Tests
     {
-        private static bool HasBuff(Character c, string key) => c.GetComponent<BuffHudView>().buffs.ContainsKey(key);
+        private static bool HasBuff(Character c, string key) => c.GetComponent<BuffHudView>()?.buffs.ContainsKey(key) == true;
 
         private static Action Act(Action.Type type)
         {
@@ -114,6 +114,41 @@ namespace CallaDex.Tests
             Hit(p, other, dmg: 1);
             Assert.Equal(10, Hit(p, e, Damage.MotionType.Skill), 3);
             Assert.False(HasBuff(p, "GrudgeLedger_Vengeance"));
+        }
+
+        [Fact]
+        public void OverheatAddsCritChanceAndTurnsExcessIntoCritDamage()
+        {
+            var p = Game.Player();
+            var item = Game.Equip(p, "GalvoNix_07_Overheat");
+            Assert.Equal(0.1, p.stat.GetFinal(Kind.CriticalChance), 3);
+            Assert.False(HasBuff(p, "Overheat_Burst"));
+            var crit = new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.2));
+            p.stat.AttachValues(crit);
+            StandInLoop.Run(0.5f);
+            Assert.Equal(1.6, p.stat.GetFinal(Kind.CriticalDamage), 3);
+            Assert.Equal(30, p.GetComponent<BuffHudView>().buffs["Overheat_Burst"].number);
+            p.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.CriticalDamage), 3);
+            Assert.Equal(1.2, p.stat.GetFinal(Kind.CriticalChance), 3);
+        }
+
+        [Fact]
+        public void SuperluminalCapacitorAmplifiesSkillsByHalfTheSpeedBonusesCapped()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            var item = Game.Equip(p, "GalvoNix_08_SuperluminalCapacitor");
+            Assert.Equal(1.5, p.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            var speed = new Values(new Value(Category.PercentPoint, Kind.SkillAttackSpeed, 0.3), new Value(Category.PercentPoint, Kind.ChargingSpeed, 0.2));
+            p.stat.AttachValues(speed);
+            Assert.Equal(12.5, Hit(p, e, Damage.MotionType.Skill), 3);
+            Assert.Equal(10, Hit(p, e, Damage.MotionType.Basic), 3);
+            p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.ChargingSpeed, 1.0)));
+            Assert.Equal(14, Hit(p, e, Damage.MotionType.Skill), 3);
+            p.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(10, Hit(p, e, Damage.MotionType.Skill), 3);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.MagicAttackDamage), 3);
         }
     }
 }
