@@ -150,5 +150,36 @@ namespace CallaDex.Tests
             Assert.Equal(10, Hit(p, e, Damage.MotionType.Skill), 3);
             Assert.Equal(1.0, p.stat.GetFinal(Kind.MagicAttackDamage), 3);
         }
+
+        [Fact]
+        public void PerpetualServomotorStacksOnAlternatingHitsAndResetsOnRepeat()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            Game.Equip(p, "GalvoNix_09_PerpetualServomotor");
+            Hit(p, e, Damage.MotionType.Basic);
+            Hit(p, e, Damage.MotionType.Skill);
+            Hit(p, e, Damage.MotionType.Basic);
+            Assert.Equal(11.8, Hit(p, e, Damage.MotionType.Skill), 3);
+            Assert.Equal(12.4, Hit(p, e, Damage.MotionType.Skill), 3);
+            Assert.False(HasBuff(p, "Servomotor_Buff"));
+            Assert.Equal(10, Hit(p, e, Damage.MotionType.Basic), 3);
+            StandInLoop.Run(5.2f);
+            Assert.Equal(10, Hit(p, e, Damage.MotionType.Skill), 3);
+        }
+
+        [Fact]
+        public void FourLeafCloverForcesCritAfterFourPlainHits()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            Game.Equip(p, "GalvoNix_10_FourLeafClover");
+            for (int i = 0; i < 3; i++) Hit(p, e);
+            Assert.Equal(10, Hit(p, e), 3);
+            Assert.True(HasBuff(p, "FourLeafClover_Crit"));
+            Assert.Equal(15, Hit(p, e), 3);
+            Assert.Equal(10, Hit(p, e), 3);
+            Assert.Equal(1, p.GetComponent<BuffHudView>().buffs["FourLeafClover_Stack"].number);
+        }
     }
 }
