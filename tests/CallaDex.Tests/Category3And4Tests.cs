@@ -83,5 +83,52 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
         }
+    
+        [Fact]
+        public void TornBloodBagTurnsOverhealIntoAShieldCappedAtForty()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_22_TornBloodBag");
+            player.health.currentHealth = 90;
+            player.health.Heal(25);
+            Assert.Equal(15, player.health.shield.amount, 3);
+            player.health.Heal(50);
+            Assert.Equal(40, player.health.shield.amount, 3);
+            Hit(player, 30);
+            player.health.Heal(5);
+            Assert.Equal(15, player.health.shield.amount, 3);
+            StandInLoop.Run(15.2f);
+            Assert.False(player.health.shield.hasAny);
+
+            player.health.Heal(5);
+            Discard(player, item);
+            Assert.False(player.health.shield.hasAny);
+        }
+
+        [Fact]
+        public void TearsDropCutsSkillCooldownsOnHealthDamageEveryThreeSeconds()
+        {
+            var player = Game.Player();
+            var weapon = new GameObject("Weapon").AddComponent<Characters.Gear.Weapons.Weapon>();
+            var skill = new GameObject("Skill").AddComponent<Characters.Actions.Action>();
+            skill.cooldown.time = new Characters.Cooldowns.Time(10f);
+            weapon.currentSkills.Add(new Characters.Gear.Weapons.SkillInfo { action = skill });
+            player.playerComponents.inventory.weapon.Equip(0, weapon);
+            var item = Game.Equip(player, "GalvoNix_23_TearsDrop");
+            skill.cooldown.time.Consume();
+            Hit(player, 5);
+            Assert.Equal(6.5, skill.cooldown.time.remainTime, 3);
+            Hit(player, 5);
+            Assert.Equal(6.5, skill.cooldown.time.remainTime, 3);
+            StandInLoop.Run(3.1f);
+            float before = skill.cooldown.time.remainTime;
+            Hit(player, 5);
+            Assert.Equal(before * 0.65, skill.cooldown.time.remainTime, 3);
+
+            Discard(player, item);
+            before = skill.cooldown.time.remainTime;
+            Hit(player, 5);
+            Assert.Equal(before, skill.cooldown.time.remainTime, 3);
+        }
     }
 }
