@@ -130,5 +130,46 @@ namespace CallaDex.Tests
             Hit(player, 5);
             Assert.Equal(before, skill.cooldown.time.remainTime, 3);
         }
+    
+        [Fact]
+        public void UltraTenacityDefersFortyPercentOverFourSecondsWithAttackBonus()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_24_UltraTenacity");
+            Hit(player, 10);
+            Assert.Equal(94, player.health.currentHealth, 3);
+            Assert.Equal(1.7, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            StandInLoop.Run(2.05f);
+            Assert.Equal(92, player.health.currentHealth, 3);
+            StandInLoop.Run(2.1f);
+            Assert.Equal(90, player.health.currentHealth, 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+
+            Hit(player, 10);
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            StandInLoop.Run(4.1f);
+            Assert.Equal(84, player.health.currentHealth, 3);
+        }
+
+        [Fact]
+        public void TenacityPillDoublesShieldTimeAndAmplifiesDamageWhileShielded()
+        {
+            var player = Game.Player();
+            var shield = player.ability.Add(new Characters.Abilities.Shield { amount = 10, duration = 3f });
+            var item = Game.Equip(player, "GalvoNix_25_TenacityPill");
+            Assert.Equal(6f, shield.remainTime, 3);
+            var enemy = Enemy();
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(88, enemy.health.currentHealth, 3);
+            player.ability.Remove(shield);
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(78, enemy.health.currentHealth, 3);
+
+            player.health.shield.AddOrUpdate("s", 5);
+            Discard(player, item);
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(68, enemy.health.currentHealth, 3);
+        }
     }
 }
