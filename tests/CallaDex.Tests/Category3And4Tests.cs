@@ -171,5 +171,51 @@ namespace CallaDex.Tests
             player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
             Assert.Equal(68, enemy.health.currentHealth, 3);
         }
+    
+        [Fact]
+        public void BudgetKCorpAmpouleAddsHealthAndBuffsOnHealWithCooldown()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_26_BudgetKCorpAmpoule");
+            Assert.Equal(160, player.health.maximumHealth, 3);
+            player.health.currentHealth = 100;
+            player.health.Heal(5);
+            Assert.Equal(0.85, player.stat.GetFinal(Kind.TakingDamage), 3);
+            var enemy = Enemy();
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(88.5, enemy.health.currentHealth, 3);
+            StandInLoop.Run(10.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.TakingDamage), 3);
+            player.health.Heal(5);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.TakingDamage), 3);
+            StandInLoop.Run(2f);
+            player.health.Heal(5);
+            Assert.Equal(0.85, player.stat.GetFinal(Kind.TakingDamage), 3);
+
+            Discard(player, item);
+            Assert.Equal(100, player.health.maximumHealth, 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.TakingDamage), 3);
+        }
+
+        [Fact]
+        public void FragileArtilleryTradesHalfHealthForShieldAndAmplifiesWhileShielded()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_27_FragileArtillery");
+            Assert.Equal(50, player.health.maximumHealth, 3);
+            Assert.Equal(50, player.health.shield.amount, 3);
+            var enemy = Enemy();
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(87.2, enemy.health.currentHealth, 3);
+            Hit(player, 60);
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(77.2, enemy.health.currentHealth, 3);
+            Services.Service.Instance.levelManager.EnterMap(new Level.Map());
+            Assert.Equal(50, player.health.shield.amount, 3);
+
+            Discard(player, item);
+            Assert.Equal(100, player.health.maximumHealth, 3);
+            Assert.False(player.health.shield.hasAny);
+        }
     }
 }
