@@ -83,5 +83,139 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
         }
+    
+        [Fact]
+        public void TornBloodBagTurnsOverhealIntoAShieldCappedAtForty()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_22_TornBloodBag");
+            player.health.currentHealth = 90;
+            player.health.Heal(25);
+            Assert.Equal(15, player.health.shield.amount, 3);
+            player.health.Heal(50);
+            Assert.Equal(40, player.health.shield.amount, 3);
+            Hit(player, 30);
+            player.health.Heal(5);
+            Assert.Equal(15, player.health.shield.amount, 3);
+            StandInLoop.Run(15.2f);
+            Assert.False(player.health.shield.hasAny);
+
+            player.health.Heal(5);
+            Discard(player, item);
+            Assert.False(player.health.shield.hasAny);
+        }
+
+        [Fact]
+        public void TearsDropCutsSkillCooldownsOnHealthDamageEveryThreeSeconds()
+        {
+            var player = Game.Player();
+            var weapon = new GameObject("Weapon").AddComponent<Characters.Gear.Weapons.Weapon>();
+            var skill = new GameObject("Skill").AddComponent<Characters.Actions.Action>();
+            skill.cooldown.time = new Characters.Cooldowns.Time(10f);
+            weapon.currentSkills.Add(new Characters.Gear.Weapons.SkillInfo { action = skill });
+            player.playerComponents.inventory.weapon.Equip(0, weapon);
+            var item = Game.Equip(player, "GalvoNix_23_TearsDrop");
+            skill.cooldown.time.Consume();
+            Hit(player, 5);
+            Assert.Equal(6.5, skill.cooldown.time.remainTime, 3);
+            Hit(player, 5);
+            Assert.Equal(6.5, skill.cooldown.time.remainTime, 3);
+            StandInLoop.Run(3.1f);
+            float before = skill.cooldown.time.remainTime;
+            Hit(player, 5);
+            Assert.Equal(before * 0.65, skill.cooldown.time.remainTime, 3);
+
+            Discard(player, item);
+            before = skill.cooldown.time.remainTime;
+            Hit(player, 5);
+            Assert.Equal(before, skill.cooldown.time.remainTime, 3);
+        }
+    
+        [Fact]
+        public void UltraTenacityDefersFortyPercentOverFourSecondsWithAttackBonus()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_24_UltraTenacity");
+            Hit(player, 10);
+            Assert.Equal(94, player.health.currentHealth, 3);
+            Assert.Equal(1.7, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            StandInLoop.Run(2.05f);
+            Assert.Equal(92, player.health.currentHealth, 3);
+            StandInLoop.Run(2.1f);
+            Assert.Equal(90, player.health.currentHealth, 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+
+            Hit(player, 10);
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            StandInLoop.Run(4.1f);
+            Assert.Equal(84, player.health.currentHealth, 3);
+        }
+
+        [Fact]
+        public void TenacityPillDoublesShieldTimeAndAmplifiesDamageWhileShielded()
+        {
+            var player = Game.Player();
+            var shield = player.ability.Add(new Characters.Abilities.Shield { amount = 10, duration = 3f });
+            var item = Game.Equip(player, "GalvoNix_25_TenacityPill");
+            Assert.Equal(6f, shield.remainTime, 3);
+            var enemy = Enemy();
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(88, enemy.health.currentHealth, 3);
+            player.ability.Remove(shield);
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(78, enemy.health.currentHealth, 3);
+
+            player.health.shield.AddOrUpdate("s", 5);
+            Discard(player, item);
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(68, enemy.health.currentHealth, 3);
+        }
+    
+        [Fact]
+        public void BudgetKCorpAmpouleAddsHealthAndBuffsOnHealWithCooldown()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_26_BudgetKCorpAmpoule");
+            Assert.Equal(160, player.health.maximumHealth, 3);
+            player.health.currentHealth = 100;
+            player.health.Heal(5);
+            Assert.Equal(0.85, player.stat.GetFinal(Kind.TakingDamage), 3);
+            var enemy = Enemy();
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(88.5, enemy.health.currentHealth, 3);
+            StandInLoop.Run(10.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.TakingDamage), 3);
+            player.health.Heal(5);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.TakingDamage), 3);
+            StandInLoop.Run(2f);
+            player.health.Heal(5);
+            Assert.Equal(0.85, player.stat.GetFinal(Kind.TakingDamage), 3);
+
+            Discard(player, item);
+            Assert.Equal(100, player.health.maximumHealth, 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.TakingDamage), 3);
+        }
+
+        [Fact]
+        public void FragileArtilleryTradesHalfHealthForShieldAndAmplifiesWhileShielded()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_27_FragileArtillery");
+            Assert.Equal(50, player.health.maximumHealth, 3);
+            Assert.Equal(50, player.health.shield.amount, 3);
+            var enemy = Enemy();
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(87.2, enemy.health.currentHealth, 3);
+            Hit(player, 60);
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(77.2, enemy.health.currentHealth, 3);
+            Services.Service.Instance.levelManager.EnterMap(new Level.Map());
+            Assert.Equal(50, player.health.shield.amount, 3);
+
+            Discard(player, item);
+            Assert.Equal(100, player.health.maximumHealth, 3);
+            Assert.False(player.health.shield.hasAny);
+        }
     }
 }
