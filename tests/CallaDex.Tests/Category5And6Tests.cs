@@ -308,5 +308,39 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(10, player.Attack(enemy, Hit(player)), 3);
         }
+            [Fact]
+        public void VividHuesExtendsARefreshedPoisonAndSpeedsAttacksForFourSeconds()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_52_VividHues");
+            var enemy = Enemy();
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison));
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison));
+            Assert.Equal(5.5f, enemy.status.poison.remainTime, 3);
+            Assert.Equal(1.25, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            StandInLoop.Run(4.1f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.True(enemy.status.poisoned);
+
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison));
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.False(HasBuff(player, "VividHues_Buff"));
+        }
+
+        [Fact]
+        public void SwordMarkAfterimageAmplifiesDamagePerStateFromTwoStates()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_53_SwordMarkAfterimage");
+            var enemy = Enemy();
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Burn));
+            Assert.Equal(10, player.Attack(enemy, Hit(player)), 3);
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison));
+            Assert.Equal(13, player.Attack(enemy, Hit(player)), 3);
+
+            Discard(player, item);
+            Assert.Equal(10, player.Attack(enemy, Hit(player)), 3);
+        }
     }
 }
