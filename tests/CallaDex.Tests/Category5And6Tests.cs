@@ -342,5 +342,25 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(10, player.Attack(enemy, Hit(player)), 3);
         }
+            [Fact]
+        public void BloodMistStacksPhysicalAttackPerBleedAndHealsEveryTenth()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_54_BloodMist");
+            player.health.currentHealth = 50;
+            var bleed = new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed);
+            var first = Enemy();
+            var second = Enemy();
+            for (int i = 0; i < 5; i++) { first.status.Apply(player, bleed); second.status.Apply(player, bleed); }
+            Assert.Equal(1.9, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(52, player.health.currentHealth, 3);
+            StandInLoop.Run(6.1f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+
+            first.status.Apply(player, bleed);
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.False(HasBuff(player, "BloodMist_Buff"));
+        }
     }
 }
