@@ -1,0 +1,94 @@
+using CallaDex.Core;
+using Characters;
+using Characters.Gear.Weapons;
+using Characters.Stat;
+using UnityEngine;
+using Xunit;
+using Action = Characters.Actions.Action;
+
+namespace CallaDex.Tests
+{
+    public class Category7And8Tests
+    {
+        private static Action Skill(Character owner)
+        {
+            var action = new GameObject("Skill").AddComponent<Action>();
+            action.type = Action.Type.Skill;
+            owner.actions.Add(action);
+            return action;
+        }
+
+        [Fact]
+        public void CustomMadeGivesCastSpeedAndTwoSecondsOfMoveSpeedAfterASkill()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_55_CustomMade");
+            Assert.Equal(1.25, player.stat.GetFinal(Kind.SkillAttackSpeed), 3);
+            player.StartAction(Skill(player));
+            Assert.Equal(1.2, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            StandInLoop.Run(2.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillAttackSpeed), 3);
+        }
+
+        [Fact]
+        public void GearWheelStacksTwelvePercentPerSkillUpToSixtyForEightSeconds()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_56_GearWheel");
+            var skill = Skill(player);
+            for (int i = 0; i < 6; i++) player.StartAction(skill);
+            Assert.Equal(1.6, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(1.6, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Assert.Equal(5, player.GetComponent<BuffHudView>().buffs["GearWheel_Buff"].number);
+            StandInLoop.Run(8.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            player.StartAction(skill);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+        }
+    
+        private static Weapon Weapon(Character player, float cooldown)
+        {
+            var weapon = new GameObject("Weapon").AddComponent<Weapon>();
+            for (int i = 0; i < 2; i++)
+            {
+                var action = Skill(player);
+                action.cooldown.time = new Characters.Cooldowns.Time(cooldown);
+                weapon.currentSkills.Add(new SkillInfo { action = action });
+            }
+            player.playerComponents.inventory.weapon.Equip(0, weapon);
+            return weapon;
+        }
+
+        [Fact]
+        public void RefractingGlassTubeCutsTheOtherSkillsCooldownByAQuarterEveryTwoSeconds()
+        {
+            var player = Game.Player();
+            Game.Equip(player, "GalvoNix_57_RefractingGlassTube");
+            var skills = Weapon(player, 8f).currentSkills;
+            skills[1].action.cooldown.time.Consume();
+            player.StartAction(skills[0].action);
+            Assert.Equal(6f, skills[1].action.cooldown.time.remainTime, 3);
+            player.StartAction(skills[0].action);
+            Assert.Equal(6f, skills[1].action.cooldown.time.remainTime, 3);
+        }
+
+        [Fact]
+        public void OverchargedBatterySlowsCooldownsAndAmplifiesSkillHits()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_58_OverchargedBattery");
+            var enemy = new GameObject("Enemy").AddComponent<Character>();
+            Assert.Equal(0.7, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Assert.Equal(13.5, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Skill)), 3);
+            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Skill)), 3);
+        }
+}
+}
