@@ -90,5 +90,34 @@ namespace CallaDex.Tests
             Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
             Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Skill)), 3);
         }
+
+        [Fact]
+        public void DuelManualAmplifiesAndRefundsTheSecondOfTwoDifferentSkills()
+        {
+            var player = Game.Player();
+            Game.Equip(player, "GalvoNix_59_DuelManual3");
+            var enemy = new GameObject("Enemy").AddComponent<Character>();
+            var skills = Weapon(player, 10f).currentSkills;
+            player.StartAction(skills[0].action);
+            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Skill)), 3);
+            skills[1].action.cooldown.time.Consume();
+            player.StartAction(skills[1].action);
+            Assert.Equal(7f, skills[1].action.cooldown.time.remainTime, 3);
+            Assert.Equal(13, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Skill)), 3);
+        }
+
+        [Fact]
+        public void DesperateHungerSpendsThreePercentHealthToAmplifyTheSkill()
+        {
+            var player = Game.Player();
+            Game.Equip(player, "GalvoNix_63_DesperateHunger");
+            var enemy = new GameObject("Enemy").AddComponent<Character>();
+            player.StartAction(Skill(player));
+            Assert.Equal(97, player.health.currentHealth, 3);
+            Assert.Equal(13, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Skill)), 3);
+            player.health.currentHealth = 1;
+            player.StartAction(Skill(player));
+            Assert.False(player.health.dead);
+        }
 }
 }
