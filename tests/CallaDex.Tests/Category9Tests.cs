@@ -35,5 +35,54 @@ namespace CallaDex.Tests
             Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
             Assert.Empty(player.GetComponent<BuffHudView>().buffs);
         }
+
+        private static Character Enemy(Character.Type type = Character.Type.Normal)
+        {
+            var enemy = new GameObject("Enemy").AddComponent<Character>();
+            enemy.type = type;
+            return enemy;
+        }
+
+        private static double Hit(Character attacker, Character target, double amount) =>
+            attacker.Attack(target, new Damage(attacker, amount, Damage.MotionType.Basic));
+
+        [Theory]
+        [InlineData("GalvoNix_74_AngelsCut", 1.15, 3f, "AngelsCut_Buff")]
+        [InlineData("GalvoNix_74_AngelsCut_2", 1.35, 5f, "CaskSpirits_Buff")]
+        public void AngelsCutKillGivesSpeedForItsTimeAndUndoesOnDiscard(string name, double speed, float seconds, string buff)
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, name);
+            Hit(player, Enemy(), 100000);
+            Assert.Equal(speed, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Equal(speed, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            Assert.True(player.GetComponent<BuffHudView>().buffs.ContainsKey(buff));
+
+            StandInLoop.Run(seconds + 0.3f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+
+            Hit(player, Enemy(), 100000);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Empty(player.GetComponent<BuffHudView>().buffs);
+        }
+
+        [Fact]
+        public void CaskSpiritsTriggersOnTenthBossHitAndAmplifiesDamageOnlyWhileActive()
+        {
+            var player = Game.Player();
+            Game.Equip(player, "GalvoNix_74_AngelsCut_2");
+            var boss = Enemy(Character.Type.Boss);
+            for (int i = 0; i < 5; i++) Hit(player, Enemy(), 1);
+            for (int i = 0; i < 9; i++) Hit(player, boss, 1);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            Assert.Equal(9, player.GetComponent<BuffHudView>().buffs["CaskSpirits_Hits"].number);
+
+            Assert.Equal(1.0, Hit(player, boss, 1), 3);
+            Assert.Equal(1.35, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            Assert.Equal(11.5, Hit(player, boss, 10), 3);
+            StandInLoop.Run(5.3f);
+            Assert.Equal(10.0, Hit(player, boss, 10), 3);
+        }
     }
 }
