@@ -181,5 +181,62 @@ namespace CallaDex.Tests
             Assert.Equal(10, Hit(p, e), 3);
             Assert.Equal(1, p.GetComponent<BuffHudView>().buffs["FourLeafClover_Stack"].number);
         }
+
+        [Fact]
+        public void ResolveSpeedsUpForThreeSecondsAfterHittingEnemyAtHalfHealth()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            var item = Game.Equip(p, "GalvoNix_11_Resolve");
+            Hit(p, e, dmg: 40);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.MovementSpeed), 3);
+            Hit(p, e);
+            Assert.Equal(1.3, p.stat.GetFinal(Kind.MovementSpeed), 3);
+            Assert.Equal(1.2, p.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            StandInLoop.Run(3.2f);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.MovementSpeed), 3);
+            Hit(p, e);
+            p.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+        }
+
+        [Fact]
+        public void OnceABlessingRaisesCritFromBehindAndCritDamageAfterBackCrit()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 0.7)));
+            Game.Equip(p, "GalvoNix_12_OnceABlessing");
+            e.transform.position = new Vector3(5, 0);
+            e.lookingDirection = Character.LookingDirection.Right;
+            Assert.Equal(15, Hit(p, e), 3);
+            Assert.Equal(1.25, p.stat.GetFinal(Kind.CriticalDamage), 3);
+            StandInLoop.Run(3.2f);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.CriticalDamage), 3);
+        }
+
+        [Fact]
+        public void CloseCombatTacticsAmplifiesHitsOnNearEnemiesOnly()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            Game.Equip(p, "GalvoNix_13_CloseCombatTactics");
+            e.transform.position = new Vector3(4, 0);
+            Assert.Equal(11.8, Hit(p, e), 3);
+            e.transform.position = new Vector3(4.5f, 0);
+            Assert.Equal(10, Hit(p, e), 3);
+        }
+
+        [Fact]
+        public void EqualityRaisesCritChanceOnFarEnemies()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            var crit = new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 0.75));
+            p.stat.AttachValues(crit);
+            Game.Equip(p, "GalvoNix_14_Equality");
+            e.transform.position = new Vector3(6, 0);
+            Assert.Equal(15, Hit(p, e), 3);
+        }
     }
 }
