@@ -238,5 +238,41 @@ namespace CallaDex.Tests
             e.transform.position = new Vector3(6, 0);
             Assert.Equal(15, Hit(p, e), 3);
         }
+
+        [Fact]
+        public void GatheringRancorRaisesCritDamageByEnemyLostHealthCapped()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.0)));
+            Game.Equip(p, "GalvoNix_15_GatheringRancor");
+            Assert.Equal(15, Hit(p, e), 3);
+            e.health.currentHealth = 35;
+            Assert.Equal(17.4, Hit(p, e), 3);
+            e.health.currentHealth = 5;
+            Assert.Equal(1.86, Hit(p, e, dmg: 1), 3);
+        }
+
+        [Fact]
+        public void FeatherOfProofAmplifiesAndShieldsWhileOneEnemyRemains()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            var map = new Level.Map();
+            map.waveContainer.enemies.Add(e);
+            Level.Map.Instance = map;
+            try
+            {
+                Game.Equip(p, "GalvoNix_16_FeatherOfProof");
+                Assert.True(HasBuff(p, "FeatherOfProof_Duel"));
+                Assert.Equal(12.5, Hit(p, e), 3);
+                Assert.Equal(7.5, Hit(e, p), 3);
+                map.waveContainer.enemies.Add(Enemy());
+                Assert.Equal(10, Hit(p, e), 3);
+                StandInLoop.Run(0.3f);
+                Assert.False(HasBuff(p, "FeatherOfProof_Duel"));
+            }
+            finally { Level.Map.Instance = null; }
+        }
     }
 }
