@@ -131,7 +131,7 @@ namespace Characters
         public double Attack(ITarget target, Damage damage)
         {
             damage.attacker = this;
-            damage.criticalChance += stat.GetFinal(Stat.Kind.CriticalChance);
+            damage.criticalChance += stat.GetFinal(Stat.Kind.CriticalChance) - 1.0;
             damage.criticalDamageMultiplier = stat.GetFinal(Stat.Kind.CriticalDamage);
             foreach (var handler in onGiveDamage.Snapshot())
                 if (handler(target, ref damage)) return 0;
@@ -179,8 +179,6 @@ namespace Characters
                         default: points += v.value; break;
                     }
                 }
-            // A chance has no base to scale: its percent points add to it.
-            if (kind == Stat.Kind.CriticalChance) return (constant + points) * factor;
             return constant * (1 + points) * factor;
         }
 
@@ -449,8 +447,9 @@ namespace Characters.Stat
 
         public Value(Category category, Kind kind, double value) { categoryIndex = category; kindIndex = kind; this.value = value; }
 
-        /// <summary>The stand-in's base for each kind: 100 health, no critical chance, 1 otherwise.</summary>
-        internal static double BaseOf(Kind kind) => kind == Kind.Health ? 100 : kind == Kind.CriticalChance ? 0 : 1;
+        /// <summary>The stand-in's base for each kind: 100 health, 1 otherwise (a critical chance of
+        /// 0% is a final value of 1).</summary>
+        internal static double BaseOf(Kind kind) => kind == Kind.Health ? 100 : 1;
     }
 
     public class Values

@@ -81,9 +81,9 @@ namespace CallaDex.Items.Category1
             {
                 double currentCrit = Owner.stat.GetFinal(Kind.CriticalChance);
                 
-                // 최종값 1.0(100%)을 넘는 부분을 초과 치명타 확률로 계산
-                double excessCrit = System.Math.Max(0.0, currentCrit - 1.0);
-                // Example: final crit 1.3 gives an excess of 0.3, a crit damage bonus of 0.6 and a
+                // 최종값 2.0을 넘는 부분을 초과 치명타 확률로 계산
+                double excessCrit = System.Math.Max(0.0, currentCrit - 2.0);
+                // Example: final crit 2.3 gives an excess of 0.3, a crit damage bonus of 0.6 and a
                 // HUD value of 30.
                 double newCritDamage = excessCrit * 2.0; // 1% 초과당 피해 2% 증가
 

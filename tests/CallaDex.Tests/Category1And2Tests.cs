@@ -121,7 +121,7 @@ namespace CallaDex.Tests
         {
             var p = Game.Player();
             var item = Game.Equip(p, "GalvoNix_07_Overheat");
-            Assert.Equal(0.1, p.stat.GetFinal(Kind.CriticalChance), 3);
+            Assert.Equal(1.1, p.stat.GetFinal(Kind.CriticalChance), 3);
             Assert.False(HasBuff(p, "Overheat_Burst"));
             var crit = new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.2));
             p.stat.AttachValues(crit);
@@ -130,7 +130,7 @@ namespace CallaDex.Tests
             Assert.Equal(30, p.GetComponent<BuffHudView>().buffs["Overheat_Burst"].number);
             p.playerComponents.inventory.item.Discard(item);
             Assert.Equal(1.0, p.stat.GetFinal(Kind.CriticalDamage), 3);
-            Assert.Equal(1.2, p.stat.GetFinal(Kind.CriticalChance), 3);
+            Assert.Equal(2.2, p.stat.GetFinal(Kind.CriticalChance), 3);
         }
 
         [Fact]
@@ -273,6 +273,31 @@ namespace CallaDex.Tests
                 Assert.False(HasBuff(p, "FeatherOfProof_Duel"));
             }
             finally { Level.Map.Instance = null; }
+        }
+
+        [Fact]
+        public void BurnedWhiteStopsCritsAndAmplifiesByCritChance()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.0)));
+            Game.Equip(p, "GalvoNix_17_BurnedWhite");
+            Assert.Equal(17, Hit(p, e), 3);
+            Assert.Equal(70, p.GetComponent<BuffHudView>().buffs["BurnedWhite_Amp"].number);
+        }
+
+        [Fact]
+        public void ClearMirrorWaterRaisesCritDamageAndCutsPlainHits()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            var item = Game.Equip(p, "GalvoNix_18_ClearMirrorWater");
+            Assert.Equal(7, Hit(p, e), 3);
+            var crit = new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.0));
+            p.stat.AttachValues(crit);
+            Assert.Equal(17.75, Hit(p, e), 3);
+            p.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(15, Hit(p, e), 3);
         }
     }
 }
