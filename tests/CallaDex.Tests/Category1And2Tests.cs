@@ -121,7 +121,7 @@ namespace CallaDex.Tests
         {
             var p = Game.Player();
             var item = Game.Equip(p, "GalvoNix_07_Overheat");
-            Assert.Equal(0.1, p.stat.GetFinal(Kind.CriticalChance), 3);
+            Assert.Equal(1.1, p.stat.GetFinal(Kind.CriticalChance), 3);
             Assert.False(HasBuff(p, "Overheat_Burst"));
             var crit = new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.2));
             p.stat.AttachValues(crit);
@@ -130,7 +130,7 @@ namespace CallaDex.Tests
             Assert.Equal(30, p.GetComponent<BuffHudView>().buffs["Overheat_Burst"].number);
             p.playerComponents.inventory.item.Discard(item);
             Assert.Equal(1.0, p.stat.GetFinal(Kind.CriticalDamage), 3);
-            Assert.Equal(1.2, p.stat.GetFinal(Kind.CriticalChance), 3);
+            Assert.Equal(2.2, p.stat.GetFinal(Kind.CriticalChance), 3);
         }
 
         [Fact]
@@ -180,6 +180,124 @@ namespace CallaDex.Tests
             Assert.Equal(15, Hit(p, e), 3);
             Assert.Equal(10, Hit(p, e), 3);
             Assert.Equal(1, p.GetComponent<BuffHudView>().buffs["FourLeafClover_Stack"].number);
+        }
+
+        [Fact]
+        public void ResolveSpeedsUpForThreeSecondsAfterHittingEnemyAtHalfHealth()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            var item = Game.Equip(p, "GalvoNix_11_Resolve");
+            Hit(p, e, dmg: 40);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.MovementSpeed), 3);
+            Hit(p, e);
+            Assert.Equal(1.3, p.stat.GetFinal(Kind.MovementSpeed), 3);
+            Assert.Equal(1.2, p.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            StandInLoop.Run(3.2f);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.MovementSpeed), 3);
+            Hit(p, e);
+            p.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+        }
+
+        [Fact]
+        public void OnceABlessingRaisesCritFromBehindAndCritDamageAfterBackCrit()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 0.7)));
+            Game.Equip(p, "GalvoNix_12_OnceABlessing");
+            e.transform.position = new Vector3(5, 0);
+            e.lookingDirection = Character.LookingDirection.Right;
+            Assert.Equal(15, Hit(p, e), 3);
+            Assert.Equal(1.25, p.stat.GetFinal(Kind.CriticalDamage), 3);
+            StandInLoop.Run(3.2f);
+            Assert.Equal(1.0, p.stat.GetFinal(Kind.CriticalDamage), 3);
+        }
+
+        [Fact]
+        public void CloseCombatTacticsAmplifiesHitsOnNearEnemiesOnly()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            Game.Equip(p, "GalvoNix_13_CloseCombatTactics");
+            e.transform.position = new Vector3(4, 0);
+            Assert.Equal(11.8, Hit(p, e), 3);
+            e.transform.position = new Vector3(4.5f, 0);
+            Assert.Equal(10, Hit(p, e), 3);
+        }
+
+        [Fact]
+        public void EqualityRaisesCritChanceOnFarEnemies()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            var crit = new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 0.75));
+            p.stat.AttachValues(crit);
+            Game.Equip(p, "GalvoNix_14_Equality");
+            e.transform.position = new Vector3(6, 0);
+            Assert.Equal(15, Hit(p, e), 3);
+        }
+
+        [Fact]
+        public void GatheringRancorRaisesCritDamageByEnemyLostHealthCapped()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.0)));
+            Game.Equip(p, "GalvoNix_15_GatheringRancor");
+            Assert.Equal(15, Hit(p, e), 3);
+            e.health.currentHealth = 35;
+            Assert.Equal(17.4, Hit(p, e), 3);
+            e.health.currentHealth = 5;
+            Assert.Equal(1.86, Hit(p, e, dmg: 1), 3);
+        }
+
+        [Fact]
+        public void FeatherOfProofAmplifiesAndShieldsWhileOneEnemyRemains()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            var map = new Level.Map();
+            map.waveContainer.enemies.Add(e);
+            Level.Map.Instance = map;
+            try
+            {
+                Game.Equip(p, "GalvoNix_16_FeatherOfProof");
+                Assert.True(HasBuff(p, "FeatherOfProof_Duel"));
+                Assert.Equal(12.5, Hit(p, e), 3);
+                Assert.Equal(7.5, Hit(e, p), 3);
+                map.waveContainer.enemies.Add(Enemy());
+                Assert.Equal(10, Hit(p, e), 3);
+                StandInLoop.Run(0.3f);
+                Assert.False(HasBuff(p, "FeatherOfProof_Duel"));
+            }
+            finally { Level.Map.Instance = null; }
+        }
+
+        [Fact]
+        public void BurnedWhiteStopsCritsAndAmplifiesByCritChance()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.0)));
+            Game.Equip(p, "GalvoNix_17_BurnedWhite");
+            Assert.Equal(17, Hit(p, e), 3);
+            Assert.Equal(70, p.GetComponent<BuffHudView>().buffs["BurnedWhite_Amp"].number);
+        }
+
+        [Fact]
+        public void ClearMirrorWaterRaisesCritDamageAndCutsPlainHits()
+        {
+            var p = Game.Player();
+            var e = Enemy();
+            var item = Game.Equip(p, "GalvoNix_18_ClearMirrorWater");
+            Assert.Equal(7, Hit(p, e), 3);
+            var crit = new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.0));
+            p.stat.AttachValues(crit);
+            Assert.Equal(17.75, Hit(p, e), 3);
+            p.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(15, Hit(p, e), 3);
         }
     }
 }
