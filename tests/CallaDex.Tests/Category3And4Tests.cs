@@ -217,5 +217,47 @@ namespace CallaDex.Tests
             Assert.Equal(100, player.health.maximumHealth, 3);
             Assert.False(player.health.shield.hasAny);
         }
+    
+        [Fact]
+        public void HighElasticSteelShoesSpeedUpOnlyInTheAir()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_28_HighElasticSteelShoes");
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            player.movement.isGrounded = false;
+            StandInLoop.Step(0.1f);
+            Assert.Equal(1.2, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            Assert.Equal(1.2, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            player.movement.isGrounded = true;
+            StandInLoop.Step(0.1f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+
+            player.movement.isGrounded = false;
+            StandInLoop.Step(0.1f);
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+        }
+
+        [Fact]
+        public void HarpoonProstheticLegSpeedsDashCooldownAndAirDashes()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_29_HarpoonProstheticLeg");
+            Assert.Equal(1.2, player.stat.GetFinal(Kind.DashCooldownSpeed), 3);
+            var dash = new GameObject("Dash").AddComponent<Characters.Actions.Action>();
+            dash.type = Characters.Actions.Action.Type.Dash;
+            player.StartAction(dash);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            player.movement.isGrounded = false;
+            player.StartAction(dash);
+            Assert.Equal(1.25, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            StandInLoop.Run(2.1f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+
+            player.StartAction(dash);
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.DashCooldownSpeed), 3);
+        }
     }
 }
