@@ -259,5 +259,55 @@ namespace CallaDex.Tests
             Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.DashCooldownSpeed), 3);
         }
+    
+        [Fact]
+        public void GreenElytraLowersGravityAndStacksMagicAttackInTheAir()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_30_GreenElytra");
+            Assert.Equal(0.65f, player.movement.gravityScale, 3);
+            player.movement.isGrounded = false;
+            StandInLoop.Run(2.05f);
+            Assert.Equal(1.4, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            StandInLoop.Run(4f);
+            Assert.Equal(1.8, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            player.movement.isGrounded = true;
+            StandInLoop.Run(1.5f);
+            Assert.Equal(1.8, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            StandInLoop.Run(0.6f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+
+            player.movement.isGrounded = false;
+            StandInLoop.Run(1.1f);
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Assert.Equal(1f, player.movement.gravityScale, 3);
+        }
+
+        [Fact]
+        public void LegStrengthWuAmplifiesTheFirstHitAfterADashWithCooldown()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_31_LegStrengthWu");
+            Assert.Equal(1.25, player.stat.GetFinal(Kind.DashDistance), 3);
+            var dash = new GameObject("Dash").AddComponent<Characters.Actions.Action>();
+            dash.type = Characters.Actions.Action.Type.Dash;
+            var enemy = Enemy();
+            player.StartAction(dash);
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(77, enemy.health.currentHealth, 3);
+            player.StartAction(dash);
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(67, enemy.health.currentHealth, 3);
+            StandInLoop.Run(3.1f);
+            player.StartAction(dash);
+            StandInLoop.Run(1.6f);
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(57, enemy.health.currentHealth, 3);
+
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.DashDistance), 3);
+        }
     }
 }
