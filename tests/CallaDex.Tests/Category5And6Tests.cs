@@ -362,5 +362,27 @@ namespace CallaDex.Tests
             Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
             Assert.False(HasBuff(player, "BloodMist_Buff"));
         }
+            [Fact]
+        public void PerMapAndPerTargetLimitsHoldUntilTheNextMapLoads()
+        {
+            var player = Game.Player();
+            Game.Equip(player, "GalvoNix_54_BloodMist");
+            Game.Equip(player, "GalvoNix_52_VividHues");
+            player.health.currentHealth = 50;
+            var enemy = Enemy();
+            var bleed = new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed);
+            for (int i = 0; i < 60; i++) (i % 5 == 0 ? enemy = Enemy() : enemy).status.Apply(player, bleed);
+            Assert.Equal(60, player.health.currentHealth, 3);
+            var poison = new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison);
+            var target = Enemy();
+            for (int i = 0; i < 5; i++) target.status.Apply(player, poison);
+            Assert.Equal(4f, target.status.poison.remainTime, 3);
+
+            Services.Service.Instance.levelManager.EnterMap(new Level.Map());
+            for (int i = 0; i < 10; i++) (i % 5 == 0 ? enemy = Enemy() : enemy).status.Apply(player, bleed);
+            Assert.Equal(62, player.health.currentHealth, 3);
+            target.status.Apply(player, poison);
+            Assert.Equal(5.5f, target.status.poison.remainTime, 3);
+        }
     }
 }
