@@ -384,5 +384,25 @@ namespace CallaDex.Tests
             target.status.Apply(player, poison);
             Assert.Equal(5.5f, target.status.poison.remainTime, 3);
         }
+            [Fact]
+        public void HeatedHammerDropsHitsDuringTheTargetCooldownAndCountsHitsOfABasicAttackAction()
+        {
+            var player = Game.Player();
+            Game.Equip(player, "GalvoNix_48_HeatedHammer");
+            var enemy = Enemy();
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison) { duration = 60f });
+            for (int i = 0; i < 6; i++) player.Attack(enemy, new Damage(player, 1, Damage.MotionType.Basic));
+            StandInLoop.Run(4.1f);
+            for (int i = 0; i < 6; i++) player.Attack(enemy, new Damage(player, 1, Damage.MotionType.Basic));
+            Assert.False(enemy.status.stuned);
+
+            StandInLoop.Run(6f);
+            var basic = new GameObject("Basic").AddComponent<Action>();
+            player.StartAction(basic);
+            for (int i = 0; i < 5; i++) player.Attack(enemy, new Damage(player, 1, Damage.MotionType.Skill));
+            Assert.False(enemy.status.stuned);
+            player.Attack(enemy, new Damage(player, 1, Damage.MotionType.Skill));
+            Assert.True(enemy.status.stuned);
+        }
     }
 }
