@@ -1,5 +1,6 @@
 using CallaDex.Core;
 using Characters;
+using Characters.Gear.Items;
 using Characters.Gear.Weapons;
 using Characters.Stat;
 using UnityEngine;
@@ -118,6 +119,41 @@ namespace CallaDex.Tests
             player.health.currentHealth = 1;
             player.StartAction(Skill(player));
             Assert.False(player.health.dead);
+        }
+
+        [Fact]
+        public void RebateTokenGainsFourPercentPerDestroyedItemUntilDiscarded()
+        {
+            var player = Game.Player();
+            var token = Game.Equip(player, "GalvoNix_66_RebateToken");
+            var inventory = player.playerComponents.inventory.item;
+            var other = new GameObject("Other").AddComponent<Item>();
+            inventory.TryEquip(other);
+            inventory.Discard(other);
+            Assert.Equal(1.04, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(1.04, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+
+            inventory.Discard(token);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+        }
+
+        [Fact]
+        public void BongiDollAmplifiesByHeldGoldAndDiscountsTheReroll()
+        {
+            var player = Game.Player();
+            var enemy = new GameObject("Enemy").AddComponent<Character>();
+            var gold = Data.GameData.Currency.gold;
+            gold.balance = 0;
+            var item = Game.Equip(player, "GalvoNix_71_BongiDoll");
+            gold.Earn(7000);
+            Assert.Equal(5, player.GetComponent<BuffHudView>().buffs["BongiDoll_Buff"].number);
+            Assert.Equal(12.5, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+            Assert.Equal(70, new Level.BlackMarket.CollectorReroll().cost);
+
+            player.playerComponents.inventory.item.Discard(item);
+            gold.balance = 0;
+            Assert.Equal(100, new Level.BlackMarket.CollectorReroll().cost);
+            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
         }
 }
 }
