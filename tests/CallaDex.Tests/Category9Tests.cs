@@ -84,5 +84,33 @@ namespace CallaDex.Tests
             StandInLoop.Run(5.3f);
             Assert.Equal(10.0, Hit(player, boss, 10), 3);
         }
+
+        [Theory]
+        [InlineData("GalvoNix_75_CatSteps", 1.20, 0.15, 0, 0.0)]
+        [InlineData("GalvoNix_75_CatSteps_2", 1.35, 0.25, 1, 0.35)]
+        public void CatStepsGivesBonusOnlyInTheAirAndUndoesOnDiscard(string name, double speed, double crit, int airJumps, double critDamage)
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, name);
+            Assert.Equal(airJumps, player.movement.airJumpCount);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+
+            player.movement.isGrounded = false;
+            StandInLoop.Step(0.1f);
+            Assert.Equal(speed, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Equal(crit, player.stat.Get(Category.PercentPoint, Kind.CriticalChance), 3);
+            Assert.Equal(critDamage, player.stat.Get(Category.PercentPoint, Kind.CriticalDamage), 3);
+
+            player.movement.isGrounded = true;
+            StandInLoop.Step(0.1f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+
+            player.movement.isGrounded = false;
+            StandInLoop.Step(0.1f);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(0, player.movement.airJumpCount);
+            Assert.Equal(0.0, player.stat.Get(Category.PercentPoint, Kind.CriticalChance), 3);
+            Assert.Empty(player.GetComponent<BuffHudView>().buffs);
+        }
     }
 }
