@@ -63,7 +63,7 @@ namespace CallaDex.Tests
             Assert.Equal(3.5f, skill.cooldown.time.remainTime, 3);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.EssenceCooldownSpeed), 3);
         }
-            [Fact]
+        [Fact]
         public void ResonantVibrationGivesTheSharedTypesBonus()
         {
             var player = Game.Player();
@@ -101,7 +101,7 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
         }
-            [Fact]
+        [Fact]
         public void ToTheBoundKingGivesMagicAttackPerTenSecondsOfEssenceCooldown()
         {
             var player = Game.Player();
@@ -133,7 +133,7 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
         }
-            [Fact]
+        [Fact]
         public void EnemyBreakthroughRefundsHalfTheSwapCooldownAfterTwoSkills()
         {
             var player = Game.Player();
@@ -154,7 +154,7 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.SwapCooldownSpeed), 3);
         }
-            [Fact]
+        [Fact]
         public void PieceOfFateAmplifiesDamageAfterEssenceUseAndGivesAttackWhileItCools()
         {
             var player = Game.Player();
@@ -181,7 +181,7 @@ namespace CallaDex.Tests
             Assert.Equal(1.0, player.stat.GetFinal(Kind.EssenceCooldownSpeed), 3);
             Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
         }
-            [Fact]
+        [Fact]
         public void SeventhMagicBulletBlocksUnforcedSwapsAndAmplifiesDamage()
         {
             var player = Game.Player();
@@ -243,7 +243,7 @@ namespace CallaDex.Tests
             player.Attack(enemy, Hit(player));
             Assert.True(enemy.status.freezed);
         }
-            [Fact]
+        [Fact]
         public void HeatedHammerStunsAPoisonedEnemyOnTheSixthBasicHit()
         {
             var player = Game.Player();
@@ -275,7 +275,7 @@ namespace CallaDex.Tests
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed));
             Assert.Equal(27, enemy.health.currentHealth, 3);
         }
-            [Fact]
+        [Fact]
         public void MillenniumHearthStacksSkillCooldownSpeedPerBurnForFiveSeconds()
         {
             var player = Game.Player();
@@ -308,7 +308,7 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(10, player.Attack(enemy, Hit(player)), 3);
         }
-            [Fact]
+        [Fact]
         public void VividHuesExtendsARefreshedPoisonAndSpeedsAttacksForFourSeconds()
         {
             var player = Game.Player();
@@ -342,7 +342,7 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(10, player.Attack(enemy, Hit(player)), 3);
         }
-            [Fact]
+        [Fact]
         public void BloodMistStacksPhysicalAttackPerBleedAndHealsEveryTenth()
         {
             var player = Game.Player();
@@ -362,7 +362,7 @@ namespace CallaDex.Tests
             Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
             Assert.False(HasBuff(player, "BloodMist_Buff"));
         }
-            [Fact]
+        [Fact]
         public void PerMapAndPerTargetLimitsHoldUntilTheNextMapLoads()
         {
             var player = Game.Player();
@@ -384,7 +384,7 @@ namespace CallaDex.Tests
             target.status.Apply(player, poison);
             Assert.Equal(5.5f, target.status.poison.remainTime, 3);
         }
-            [Fact]
+        [Fact]
         public void HeatedHammerDropsHitsDuringTheTargetCooldownAndCountsHitsOfABasicAttackAction()
         {
             var player = Game.Player();
