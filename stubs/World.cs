@@ -94,7 +94,6 @@ namespace Level
         {
             if (price > 0 && !Data.GameData.Currency.gold.Consume(price)) return;
             character.playerComponents.inventory.item.TryEquip(gear);
-            price = 0;
         }
     }
 }

@@ -155,5 +155,121 @@ namespace CallaDex.Tests
             Assert.Equal(100, new Level.BlackMarket.CollectorReroll().cost);
             Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
         }
+
+        [Fact]
+        public void CannedIceCreamHealsOnAShopPurchaseAndShieldsTheNextMap()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_65_CannedIceCream");
+            Data.GameData.Currency.gold.balance = 100;
+            player.health.currentHealth = 90;
+            var shop = new GameObject("Shop").AddComponent<Level.DroppedGear>();
+            shop.price = 50;
+            shop.gear = new GameObject("Bought").AddComponent<Item>();
+            shop.InteractWith(player);
+            Assert.Equal(95, player.health.currentHealth, 3);
+
+            Services.Service.Instance.levelManager.EnterMap(new Level.Map());
+            Assert.Equal(20, player.health.shield.amount, 3);
+            StandInLoop.Run(15.2f);
+            Assert.Equal(0, player.health.shield.amount, 3);
+
+            shop.InteractWith(player);
+            Services.Service.Instance.levelManager.EnterMap(new Level.Map());
+            Assert.Equal(20, player.health.shield.amount, 3);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(0, player.health.shield.amount, 3);
+        }
+
+        [Fact]
+        public void SpecialContractOverchargesASkillReadyForFourSeconds()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_60_SpecialContract");
+            var enemy = new GameObject("Enemy").AddComponent<Character>();
+            var skill = Weapon(player, 10f).currentSkills[0].action;
+            StandInLoop.Run(4.2f);
+            Assert.Equal(2, player.GetComponent<BuffHudView>().buffs["SpecialContract_Overcharged"].number);
+            player.StartAction(skill);
+            Assert.Equal(1.4, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Equal(14.5, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Skill)), 3);
+            StandInLoop.Run(4.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Skill)), 3);
+
+            player.StartAction(skill);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+        }
+
+        [Fact]
+        public void EyeOfProphecyCutsRemainingCooldownsOnSkillKillsAndBossCrits()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_61_EyeOfProphecy");
+            Assert.Equal(1.4, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            var cd = Weapon(player, 10f).currentSkills[0].action.cooldown.time;
+            cd.Consume();
+            player.Attack(new GameObject("Enemy").AddComponent<Character>(), new Damage(player, 100, Damage.MotionType.Skill));
+            Assert.Equal(6f, cd.remainTime, 3);
+
+            var boss = new GameObject("Boss").AddComponent<Character>();
+            boss.type = Character.Type.Boss;
+            for (int i = 0; i < 2; i++)
+            {
+                var crit = new Damage(player, 1, Damage.MotionType.Skill);
+                crit.SetGuaranteedCritical(0, true);
+                player.Attack(boss, crit);
+            }
+            Assert.Equal(5.1f, cd.remainTime, 3);
+
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+        }
+
+        [Fact]
+        public void AcceleratingFutureBuffsSkillSpeedsEveryFourthSkillThenLocksForTwelveSeconds()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_62_AcceleratingFuture");
+            var skill = Skill(player);
+            for (int i = 0; i < 4; i++) player.StartAction(skill);
+            Assert.Equal(2.2, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Assert.Equal(1.6, player.stat.GetFinal(Kind.SkillAttackSpeed), 3);
+            StandInLoop.Run(5.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            for (int i = 0; i < 4; i++) player.StartAction(skill);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillAttackSpeed), 3);
+            StandInLoop.Run(7f);
+            for (int i = 0; i < 4; i++) player.StartAction(skill);
+            Assert.Equal(1.6, player.stat.GetFinal(Kind.SkillAttackSpeed), 3);
+
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillAttackSpeed), 3);
+        }
+
+        [Fact]
+        public void ForcedWeightPaysForAnUnhurtClearAndBuffsTheNextMap()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_64_ForcedWeight");
+            var levels = Services.Service.Instance.levelManager;
+            var gold = Data.GameData.Currency.gold;
+            levels.EnterMap(new Level.Map { type = Level.Map.Type.Battle });
+            int before = gold.balance;
+            levels.ActivateMapReward();
+            Assert.Equal(before + 60, gold.balance);
+            levels.EnterMap(new Level.Map { type = Level.Map.Type.Battle });
+            Assert.Equal(1.35, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(1.35, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            StandInLoop.Run(15.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+
+            new GameObject("Enemy").AddComponent<Character>().Attack(player, new Damage(null, 5, Damage.MotionType.Basic));
+            before = gold.balance;
+            levels.ActivateMapReward();
+            Assert.Equal(before, gold.balance);
+            player.playerComponents.inventory.item.Discard(item);
+        }
 }
 }
