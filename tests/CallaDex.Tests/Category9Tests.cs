@@ -112,5 +112,108 @@ namespace CallaDex.Tests
             Assert.Equal(0.0, player.stat.Get(Category.PercentPoint, Kind.CriticalChance), 3);
             Assert.Empty(player.GetComponent<BuffHudView>().buffs);
         }
+
+        private static Characters.Actions.Action Skill(Character player, float cooldown)
+        {
+            var skill = new GameObject("Skill").AddComponent<Characters.Actions.Action>();
+            skill.type = Characters.Actions.Action.Type.Skill;
+            skill.cooldown.time = new Characters.Cooldowns.Time(cooldown);
+            var weapon = new GameObject("Skull").AddComponent<Characters.Gear.Weapons.Weapon>();
+            weapon.currentSkills.Add(new Characters.Gear.Weapons.SkillInfo { action = skill });
+            player.playerComponents.inventory.weapon.Equip(0, weapon);
+            return skill;
+        }
+
+        [Theory]
+        [InlineData("GalvoNix_76_DirectiveTerminal", 1.25, 1.0, 1.0, 1.30, 4f)]
+        [InlineData("GalvoNix_76_DirectiveTerminal_2", 1.55, 1.35, 1.65, 1.65, 5f)]
+        public void DirectiveTerminalBasicHitSoonAfterSkillGivesAttackForItsTimeAndUndoesOnDiscard(
+            string name, double cooldown, double cast, double physical, double magic, float seconds)
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, name);
+            Assert.Equal(cooldown, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Assert.Equal(cast, player.stat.GetFinal(Kind.SkillAttackSpeed), 3);
+            Hit(player, Enemy(), 1);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+
+            player.StartAction(Skill(player, 5f));
+            StandInLoop.Run(2.9f);
+            player.Attack(Enemy(), new Damage(player, 1, Damage.MotionType.Skill));
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Hit(player, Enemy(), 1);
+            Assert.Equal(physical, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(magic, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            StandInLoop.Run(seconds + 0.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Hit(player, Enemy(), 1);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+
+            player.StartAction(Skill(player, 5f));
+            Hit(player, Enemy(), 1);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Assert.Empty(player.GetComponent<BuffHudView>().buffs);
+        }
+
+        [Theory]
+        [InlineData("GalvoNix_77_CocoonCrying", 1.12, 0.0)]
+        [InlineData("GalvoNix_77_CocoonCrying_2", 1.28, 0.2)]
+        public void CocoonCryingBasicHitsPoisonAndPoisonedTargetsTakeMoreUntilDiscard(string name, double amp, double crit)
+        {
+            UnityEngine.Random.source = new System.Random(77);
+            var player = Game.Player();
+            var item = Game.Equip(player, name);
+            var enemy = Enemy();
+            double multiplier = 0, chance = 0;
+            player.onGiveDamage.Add(100, (ITarget t, ref Damage d) => { multiplier = d.percentMultiplier; chance = d.criticalChance; return false; });
+            for (int i = 0; i < 20; i++) player.Attack(enemy, new Damage(player, 1, Damage.MotionType.Skill));
+            Assert.False(enemy.status.poisoned);
+            int hits = 0;
+            while (!enemy.status.poisoned && hits++ < 200) Hit(player, enemy, 1);
+            Assert.True(enemy.status.poisoned);
+            Assert.Equal(1.0, multiplier, 3);
+
+            player.Attack(enemy, new Damage(player, 1, Damage.MotionType.Skill));
+            Assert.Equal(amp, multiplier, 3);
+            Assert.Equal(crit, chance, 3);
+            player.playerComponents.inventory.item.Discard(item);
+            Hit(player, enemy, 1);
+            Assert.Equal(1.0, multiplier, 3);
+            Assert.Equal(0.0, chance, 3);
+        }
+
+        [Theory]
+        [InlineData("GalvoNix_78_MasterOfBlackBeasts", 1.25, 8, 0.85, 3f, 10.0)]
+        [InlineData("GalvoNix_78_MasterOfBlackBeasts_2", 1.50, 6, 0.70, 2f, 12.0)]
+        public void BlackBeastsEveryNthBasicHitCutsCoolingSkillsThenRestsAndUndoesOnDiscard(
+            string name, double speed, int hits, float left, float rest, double dealt)
+        {
+            var player = Game.Player();
+            var cooldown = Skill(player, 10f).cooldown.time;
+            cooldown.Consume();
+            var item = Game.Equip(player, name);
+            var enemy = Enemy();
+            Assert.Equal(speed, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            for (int i = 1; i < hits; i++) player.Attack(enemy, new Damage(player, 1, Damage.MotionType.Skill));
+            for (int i = 1; i < hits; i++) Hit(player, enemy, 1);
+            Assert.Equal(10f, cooldown.remainTime, 3);
+
+            Hit(player, enemy, 1);
+            Assert.Equal(10f * left, cooldown.remainTime, 3);
+            Assert.Equal(dealt, Hit(player, enemy, 10), 3);
+            for (int i = 0; i < hits; i++) Hit(player, enemy, 1);
+            Assert.Equal(10f * left, cooldown.remainTime, 3);
+
+            StandInLoop.Run(rest + 0.1f);
+            for (int i = 0; i < hits; i++) Hit(player, enemy, 1);
+            Assert.Equal(10f * left * left, cooldown.remainTime, 3);
+            StandInLoop.Run(4.2f);
+            Assert.Equal(10.0, Hit(player, enemy, 10), 3);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Empty(player.GetComponent<BuffHudView>().buffs);
+        }
     }
 }
