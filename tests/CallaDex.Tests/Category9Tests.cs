@@ -142,6 +142,7 @@ namespace CallaDex.Tests
             player.Attack(Enemy(), new Damage(player, 1, Damage.MotionType.Skill));
             Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
             Hit(player, Enemy(), 1);
+            Hit(player, Enemy(), 1);
             Assert.Equal(physical, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
             Assert.Equal(magic, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
             StandInLoop.Run(seconds + 0.2f);
