@@ -112,5 +112,152 @@ namespace CallaDex.Tests
             Assert.Equal(0.0, player.stat.Get(Category.PercentPoint, Kind.CriticalChance), 3);
             Assert.Empty(player.GetComponent<BuffHudView>().buffs);
         }
-    }
+
+        private static void Inflict(Character player, Character enemy, CharacterStatus.Kind kind) =>
+            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(kind));
+
+        [Theory]
+        [InlineData("GalvoNix_79_LuensMask", 1.35, 0.3, true)]
+        [InlineData("GalvoNix_79_LuensMask", 1.35, 0.4, false)]
+        [InlineData("GalvoNix_79_LuensMask_2", 1.75, 0.6, true)]
+        public void LuensMaskGivesAttackAndWoundsOnSkillHitsByChance(string name, double attack, double roll, bool wounds)
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, name);
+            Assert.Equal(attack, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Random.source = new Rolls(roll);
+            var enemy = Enemy();
+            Hit(player, enemy, 1);
+            Assert.False(enemy.status.wounded);
+            player.Attack(enemy, new Damage(player, 1, Damage.MotionType.Skill));
+            Random.source = new System.Random();
+            Assert.Equal(wounds, enemy.status.wounded);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+        }
+
+        private class Rolls : System.Random
+        {
+            private readonly double _value;
+            public Rolls(double value) { _value = value; }
+            public override double NextDouble() => _value;
+        }
+
+        [Fact]
+        public void LuensMaskUpgradedAmplifiesBleedingTargetForFiveSecondsOrUntilMapLoad()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_79_LuensMask_2");
+            var enemy = Enemy();
+            Inflict(player, enemy, CharacterStatus.Kind.Bleed);
+            Assert.Equal(12.5, Hit(player, enemy, 10), 3);
+            Assert.Equal(10.0, Hit(player, Enemy(), 10), 3);
+            StandInLoop.Run(5.1f);
+            Assert.Equal(10.0, Hit(player, enemy, 10), 3);
+            Assert.Empty(player.GetComponent<BuffHudView>().buffs);
+
+            Inflict(player, enemy, CharacterStatus.Kind.Bleed);
+            EnterMap();
+            Assert.Equal(10.0, Hit(player, enemy, 10), 3);
+            Inflict(player, enemy, CharacterStatus.Kind.Bleed);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(10.0, Hit(player, enemy, 10), 3);
+            Assert.Empty(player.GetComponent<BuffHudView>().buffs);
+        }
+
+        [Fact]
+        public void UnstableManifestationAmplifiesPerMasterpieceUpToFiveAndUndoesOnDiscard()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_80_UnstableManifestation");
+            var inventory = player.playerComponents.inventory.item;
+            Assert.Equal(10.4, Hit(player, Enemy(), 10), 3);
+            var masterpiece = new CustomItems.CustomItemReference
+            {
+                prefabKeyword1 = Characters.Gear.Synergy.Inscriptions.Inscription.Key.masterpiece,
+                prefabKeyword2 = Characters.Gear.Synergy.Inscriptions.Inscription.Key.masterpiece,
+            };
+            inventory.TryEquip(masterpiece.CreateItem());
+            Assert.Equal(11.2, Hit(player, Enemy(), 10), 3);
+            inventory.TryEquip(masterpiece.CreateItem());
+            inventory.TryEquip(masterpiece.CreateItem());
+            Assert.Equal(12.0, Hit(player, Enemy(), 10), 3);
+            Assert.Equal(5, player.GetComponent<BuffHudView>().buffs["UnstableManifestation_Amp"].number);
+
+            inventory.Discard(item);
+            Assert.Equal(10.0, Hit(player, Enemy(), 10), 3);
+            Assert.Empty(player.GetComponent<BuffHudView>().buffs);
+        }
+
+        [Fact]
+        public void UnstableManifestationUpgradedAmplifiesAlwaysAndGivesCritDamageWhileOneEnemyRemains()
+        {
+            var map = new Level.Map();
+            var last = Enemy();
+            var other = Enemy();
+            map.waveContainer.enemies.Add(last);
+            map.waveContainer.enemies.Add(other);
+            Singletons.Singleton<Services.Service>.Instance.levelManager.EnterMap(map);
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_80_UnstableManifestation_2");
+            Assert.Equal(13.0, Hit(player, last, 10), 3);
+            Assert.Equal(0.0, player.stat.Get(Category.PercentPoint, Kind.CriticalDamage), 3);
+
+            Hit(player, other, 100000);
+            StandInLoop.Run(0.3f);
+            Assert.Equal(0.45, player.stat.Get(Category.PercentPoint, Kind.CriticalDamage), 3);
+
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(0.0, player.stat.Get(Category.PercentPoint, Kind.CriticalDamage), 3);
+            Assert.Equal(10.0, Hit(player, last, 10), 3);
+            Assert.Empty(player.GetComponent<BuffHudView>().buffs);
+        }
+
+        [Fact]
+        public void SealedSwordStacksAttackPerAilmentUpToFourForSixSecondsAndUndoesOnDiscard()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_81_SealedSword");
+            var enemy = Enemy();
+            Assert.Equal(1.45, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Inflict(player, enemy, CharacterStatus.Kind.Stun);
+            Assert.Equal(1.15, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(1.60, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            foreach (var kind in new[] { CharacterStatus.Kind.Stun, CharacterStatus.Kind.Burn, CharacterStatus.Kind.Wound, CharacterStatus.Kind.Poison })
+                Inflict(player, enemy, kind);
+            Assert.Equal(1.60, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            StandInLoop.Run(6.1f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(1.45, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+
+            Inflict(player, Enemy(), CharacterStatus.Kind.Stun);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Assert.Empty(player.GetComponent<BuffHudView>().buffs);
+        }
+
+        [Fact]
+        public void SealedSwordUpgradedAmplifiesPerAilmentAndSpeedsSkillsForEightSeconds()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_81_SealedSword_2");
+            var enemy = Enemy();
+            Assert.Equal(1.90, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Inflict(player, enemy, CharacterStatus.Kind.Stun);
+            Assert.Equal(1.40, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Assert.Equal(10.8, Hit(player, enemy, 10), 3);
+            for (int i = 0; i < 4; i++) Inflict(player, enemy, CharacterStatus.Kind.Burn);
+            Assert.Equal(13.2, Hit(player, enemy, 10), 3);
+            StandInLoop.Run(8.1f);
+            Assert.Equal(10.0, Hit(player, enemy, 10), 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+
+            Inflict(player, enemy, CharacterStatus.Kind.Stun);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Assert.Empty(player.GetComponent<BuffHudView>().buffs);
+        }
+}
 }
