@@ -3,7 +3,7 @@
  * attached. Each critical hit dealt while airborne attaches a skill-cooldown-speed bonus of 0.50
  * for 1.5 seconds and restarts that timer. UpdateAirState polls the air bonus every frame and
  * tracks it with _airBonusAttached, so attach and detach happen only when the state changes. The
- * give-damage hook registered on equip drives the cooldown buff, whose coroutine removes it, and
+ * gave-damage hook (the hit after its critical roll) registered on equip drives the cooldown buff, whose coroutine removes it, and
  * OnUnequipped removes the hook, both bonuses and the icon.
  */
 using System;
@@ -79,7 +79,7 @@ namespace CallaDex.Items.Category4
 
             if (Owner != null)
             {
-                Owner.onGiveDamage.Add(0, HandleOnGiveDamage);
+                Owner.onGaveDamage += HandleOnGaveDamage;
             }
 
             // Applies the air bonus at once if the item is equipped mid-air, instead of waiting
@@ -91,7 +91,7 @@ namespace CallaDex.Items.Category4
         {
             if (Owner != null)
             {
-                Owner.onGiveDamage.Remove(HandleOnGiveDamage);
+                Owner.onGaveDamage -= HandleOnGaveDamage;
                 CustomBuffHud.HideBuff(Owner, "FierceTiger_CooldownBurst");
             }
 
@@ -150,20 +150,18 @@ namespace CallaDex.Items.Category4
             _airBonusAttached = false;
         }
 
-        private bool HandleOnGiveDamage(ITarget target, ref Damage damage)
+        private void HandleOnGaveDamage(ITarget target, in Damage originalDamage, in Damage gaveDamage, double damageDealt)
         {
             if (Owner == null || Owner.movement == null)
             {
-                return false;
+                return;
             }
 
             // 공중에 있는 동안 치명타로 공격하면 스킬 쿨다운 속도 증가 버프 부여
-            if (!Owner.movement.isGrounded && damage.critical)
+            if (!Owner.movement.isGrounded && gaveDamage.critical)
             {
                 TriggerCooldownBuff();
             }
-
-            return false;
         }
 
         private void TriggerCooldownBuff()

@@ -309,5 +309,133 @@ namespace CallaDex.Tests
             Discard(player, item);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.DashDistance), 3);
         }
+
+        private static Characters.Actions.Action Dash(Character player)
+        {
+            var dash = new GameObject("Dash").AddComponent<Characters.Actions.Action>();
+            dash.type = Characters.Actions.Action.Type.Dash;
+            dash.cooldown.time = new Characters.Cooldowns.Time(5f);
+            player.actions.Add(dash);
+            return dash;
+        }
+
+        [Fact]
+        public void ScarletMothsAddAnAirJumpAndCutDamageTakenInTheAir()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_32_ScarletMoths");
+            Assert.Equal(1, player.movement.airJumpCount);
+            Hit(player, 10);
+            Assert.Equal(90, player.health.currentHealth, 3);
+            player.movement.isGrounded = false;
+            Hit(player, 10);
+            Assert.Equal(82.5, player.health.currentHealth, 3);
+
+            Discard(player, item);
+            Hit(player, 10);
+            Assert.Equal(72.5, player.health.currentHealth, 3);
+            Assert.Equal(0, player.movement.airJumpCount);
+        }
+
+        [Fact]
+        public void ShadowGatResetsDashAndBuffsCritOnEvadeDuringADashWithCooldown()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_33_ShadowGat");
+            var dash = Dash(player);
+            var hit = new Damage(null, 10, Damage.MotionType.Basic);
+            dash.cooldown.time.Consume();
+            player.Evade(ref hit);
+            Assert.False(dash.cooldown.time.canUse);
+            player.StartAction(dash);
+            player.Evade(ref hit);
+            Assert.True(dash.cooldown.time.canUse);
+            Assert.Equal(1.35, player.stat.GetFinal(Kind.CriticalChance), 3);
+            dash.cooldown.time.Consume();
+            StandInLoop.Run(2f);
+            player.Evade(ref hit);
+            Assert.False(dash.cooldown.time.canUse);
+            StandInLoop.Run(2.2f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.CriticalChance), 3);
+            player.Evade(ref hit);
+            Assert.True(dash.cooldown.time.canUse);
+
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.CriticalChance), 3);
+        }
+
+        [Fact]
+        public void FierceTigerShotAddsCritDamageInTheAirAndCooldownSpeedOnAirCrits()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_34_FierceTigerShot");
+            var enemy = Enemy();
+            player.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1)));
+            var crit = new Damage(null, 1, Damage.MotionType.Basic);
+            player.Attack(enemy, crit);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            player.movement.isGrounded = false;
+            StandInLoop.Step(0.1f);
+            Assert.Equal(1.45, player.stat.GetFinal(Kind.CriticalDamage), 3);
+            player.Attack(enemy, new Damage(null, 1, Damage.MotionType.Basic) { canCritical = false });
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            player.Attack(enemy, crit);
+            Assert.Equal(1.5, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            StandInLoop.Run(1.6f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+
+            player.Attack(enemy, crit);
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.CriticalDamage), 3);
+        }
+
+        [Fact]
+        public void HauntedShoesAddADashAndStackSpeedAndDamageOnDashes()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_35_HauntedShoes");
+            Assert.Equal(2, player.movement.dashCount);
+            Assert.Equal(1.35, player.stat.GetFinal(Kind.DashCooldownSpeed), 3);
+            var dash = Dash(player);
+            for (int i = 0; i < 5; i++) player.StartAction(dash);
+            Assert.Equal(1.8, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            var enemy = Enemy();
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(86.8, enemy.health.currentHealth, 3);
+            StandInLoop.Run(3.1f);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
+            Assert.Equal(76.8, enemy.health.currentHealth, 3);
+
+            player.StartAction(dash);
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.DashCooldownSpeed), 3);
+            Assert.Equal(1, player.movement.dashCount);
+        }
+
+        [Fact]
+        public void DarkCloudsBoostAttackInTheAirAndResetJumpsAndDashOnAirKills()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_36_DarkClouds");
+            var dash = Dash(player);
+            dash.cooldown.time.Consume();
+            player.movement.currentAirJumpCount = 1;
+            player.Attack(Enemy(), new Damage(null, 100, Damage.MotionType.Basic));
+            Assert.Equal(1, player.movement.currentAirJumpCount);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            player.movement.isGrounded = false;
+            StandInLoop.Step(0.1f);
+            Assert.Equal(1.7, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(1.7, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            player.Attack(Enemy(), new Damage(null, 100, Damage.MotionType.Basic));
+            Assert.Equal(0, player.movement.currentAirJumpCount);
+            Assert.True(dash.cooldown.time.canUse);
+
+            Discard(player, item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+        }
     }
 }
