@@ -245,6 +245,9 @@ namespace Characters.Gear.Synergy.Inscriptions
         public int count;
         public int step;
         public bool active;
+
+        /// <summary>Held keywords per step: each full set raises the step, and step 1 activates the effect.</summary>
+        public const int CountPerStep = 2;
     }
 
     /// <summary>One inscription per key, counted from the keywords of held items.</summary>
@@ -306,8 +309,14 @@ namespace Characters.Player
             foreach (var i in synergy.inscriptions) i.count = 0;
             foreach (var it in item.items)
             {
-                synergy.inscriptions[it.keyword1].count++;
-                synergy.inscriptions[it.keyword2].count++;
+                if (it == null) continue;
+                if (it.keyword1 != Gear.Synergy.Inscriptions.Inscription.Key.None) synergy.inscriptions[it.keyword1].count++;
+                if (it.keyword2 != Gear.Synergy.Inscriptions.Inscription.Key.None) synergy.inscriptions[it.keyword2].count++;
+            }
+            foreach (var i in synergy.inscriptions)
+            {
+                i.step = i.count / Gear.Synergy.Inscriptions.Inscription.CountPerStep;
+                i.active = i.step > 0;
             }
             onUpdatedKeywordCounts?.Invoke();
         }
@@ -318,16 +327,17 @@ namespace Characters.Player
     public class ItemInventory : Component
     {
         private readonly Dictionary<Item, List<Abilities.IAbilityInstance>> _abilities = new Dictionary<Item, List<Abilities.IAbilityInstance>>();
-        public readonly List<Item> items = new List<Item>();
+        public readonly List<Item> items = new List<Item>(new Item[SlotCount]);
         public event System.Action onChanged;
 
         private Character _owner => GetComponentInParent<Character>();
 
         public bool TryEquip(Item item)
         {
-            if (item == null || items.Contains(item)) return false;
+            int slot = items.IndexOf(null);
+            if (item == null || items.Contains(item) || slot < 0) return false;
             item.owner = _owner;
-            items.Add(item);
+            items[slot] = item;
             _abilities[item] = new List<Abilities.IAbilityInstance>();
             foreach (var ability in item.abilities) _abilities[item].Add(_owner.ability.Add(ability));
             _owner.stat.AttachValues(item.stat);
@@ -339,7 +349,9 @@ namespace Characters.Player
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Discard(Item item)
         {
-            if (!items.Remove(item)) return false;
+            int slot = item == null ? -1 : items.IndexOf(item);
+            if (slot < 0) return false;
+            items[slot] = null;
             var owner = _owner;
             owner.stat.DetachValues(item.stat);
             foreach (var instance in _abilities[item]) owner.ability.Remove(instance);
@@ -355,6 +367,9 @@ namespace Characters.Player
             onChanged?.Invoke();
             _owner.playerComponents?.inventory?.UpdateKeywordCounts();
         }
+
+        /// <summary>The item slots; an empty slot holds null.</summary>
+        public const int SlotCount = 9;
     }
 
     public class WeaponInventory : Component

@@ -1,6 +1,7 @@
 using CallaDex.Core;
 using Characters;
 using Characters.Gear.Items;
+using Characters.Gear.Synergy.Inscriptions;
 using Characters.Gear.Weapons;
 using Characters.Stat;
 using UnityEngine;
@@ -154,6 +155,126 @@ namespace CallaDex.Tests
             gold.balance = 0;
             Assert.Equal(100, new Level.BlackMarket.CollectorReroll().cost);
             Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+        }
+
+        private static Item Held(Character player, Rarity rarity, Inscription.Key key1 = Inscription.Key.None, Inscription.Key key2 = Inscription.Key.None)
+        {
+            var item = new GameObject("Held").AddComponent<Item>();
+            item.rarity = rarity;
+            item.keyword1 = key1;
+            item.keyword2 = key2;
+            player.playerComponents.inventory.item.TryEquip(item);
+            return item;
+        }
+
+        [Fact]
+        public void SharpNeedleAndThreadGivesFivePercentPerTenBonesUpToOneHundredFifty()
+        {
+            var bone = Data.GameData.Currency.bone;
+            bone.balance = 0;
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_67_SharpNeedleAndThread");
+            bone.Earn(87);
+            Assert.Equal(1.4, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(8, player.GetComponent<BuffHudView>().buffs["SharpNeedleAndThread_Buff"].number);
+            bone.Earn(200);
+            Assert.Equal(1.75, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            bone.Consume(280);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+
+            bone.Earn(50);
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            bone.balance = 0;
+        }
+
+        [Fact]
+        public void ImplicitContractRenewalSpeedsUpSixPercentPerActiveInscription()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_68_ImplicitContractRenewal");
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Held(player, Rarity.Common, Inscription.Key.Rapidity, Inscription.Key.Rage);
+            Assert.Equal(1.12, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Equal(1.12, player.stat.GetFinal(Kind.MovementSpeed), 3);
+            Assert.Equal(1.12, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
+
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.MovementSpeed), 3);
+        }
+
+        [Fact]
+        public void MarkOfTheNeedleKingGivesFifteenPercentPerCountOfTheLargestInscription()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_69_MarkOfTheNeedleKing");
+            Assert.Equal(1.15, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Held(player, Rarity.Common, Inscription.Key.Fluctuation);
+            Held(player, Rarity.Common, Inscription.Key.Fluctuation);
+            Assert.Equal(1.45, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+        }
+
+        [Fact]
+        public void RedTangledCobwebGivesAttackAndHealthPerEmptySlotUpToFive()
+        {
+            var player = Game.Player();
+            var item = Game.Equip(player, "GalvoNix_70_RedTangledCobweb");
+            Assert.Equal(1.9, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(150, player.health.maximumHealth, 3);
+            for (int i = 0; i < 4; i++) Held(player, Rarity.Common);
+            Assert.Equal(1.72, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
+            Assert.Equal(140, player.health.maximumHealth, 3);
+
+            player.playerComponents.inventory.item.Discard(item);
+            Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(100, player.health.maximumHealth, 3);
+        }
+
+        [Fact]
+        public void WealthRaisesGoldGainAmplifiesByOtherItemsAndTaxesTheMarket()
+        {
+            var gold = Data.GameData.Currency.gold;
+            gold.balance = 0;
+            var player = Game.Player();
+            var enemy = new GameObject("Enemy").AddComponent<Character>();
+            var item = Game.Equip(player, "GalvoNix_72_Wealth");
+            Held(player, Rarity.Legendary);
+            Held(player, Rarity.Common);
+            Assert.Equal(10.6, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+            gold.Earn(100);
+            Services.Service.Instance.levelManager.EnterMap(new Level.Map());
+            Assert.Equal(130, gold.balance);
+            var market = new GameObject("Collector").AddComponent<Level.BlackMarket.Collector>();
+            Services.Service.Instance.levelManager.EnterMap(new Level.Map());
+            Assert.Equal(117, gold.balance);
+            Object.Destroy(market.gameObject);
+
+            player.playerComponents.inventory.item.Discard(item);
+            gold.Earn(100);
+            Assert.Equal(217, gold.balance);
+            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+            gold.balance = 0;
+        }
+
+        [Fact]
+        public void InscriptionAndRarityBonusesStopAtTheirCaps()
+        {
+            var player = Game.Player();
+            var enemy = new GameObject("Enemy").AddComponent<Character>();
+            Game.Equip(player, "GalvoNix_68_ImplicitContractRenewal");
+            Game.Equip(player, "GalvoNix_69_MarkOfTheNeedleKing");
+            var wealth = Game.Equip(player, "GalvoNix_72_Wealth");
+            for (int i = 0; i < 3; i++) Held(player, Rarity.Legendary, Inscription.Key.Fluctuation, Inscription.Key.Fluctuation);
+            Held(player, Rarity.Legendary, Inscription.Key.Rapidity, Inscription.Key.Rage);
+            Held(player, Rarity.Legendary, Inscription.Key.Friend, Inscription.Key.Gold);
+            Held(player, Rarity.Legendary, Inscription.Key.Arms, Inscription.Key.Arms);
+            Assert.Equal(1.36, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
+            Assert.Equal(1.9, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(13, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+            player.playerComponents.inventory.item.Discard(wealth);
         }
 }
 }
