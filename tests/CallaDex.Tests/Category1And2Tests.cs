@@ -18,8 +18,6 @@ namespace CallaDex.Tests
             return a;
         }
 
-        private static Character Enemy() => new GameObject("Enemy").AddComponent<Character>();
-
         private static double Hit(Character p, Character e, Damage.MotionType m = Damage.MotionType.Basic, double dmg = 10)
             => p.Attack(e, new Damage(p, dmg, m));
 
@@ -68,7 +66,7 @@ namespace CallaDex.Tests
         public void DefilementAmplifiesFirstHitAfterIdleThenCoolsDown()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             Game.Equip(p, "GalvoNix_03_Defilement");
             StandInLoop.Step(0.1f);
             Assert.True(HasBuff(p, "Defilement_Ready"));
@@ -84,7 +82,7 @@ namespace CallaDex.Tests
         public void NyxDivergenceAmplifiesSkillCastWhileAllSkillsWereReady()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             var skill = Act(Action.Type.Skill);
             skill.cooldown.time = new Characters.Cooldowns.Time(5f);
             var weapon = new GameObject("Skull").AddComponent<Characters.Gear.Weapons.Weapon>();
@@ -106,7 +104,7 @@ namespace CallaDex.Tests
         public void GrudgeLedgerStacksOnFiveBasicHitsAndResetsOnOtherTarget()
         {
             var p = Game.Player();
-            Character e = Enemy(), other = Enemy();
+            Character e = Game.Enemy(), other = Game.Enemy();
             Game.Equip(p, "GalvoNix_06_GrudgeLedger");
             for (int i = 0; i < 10; i++) Hit(p, e, dmg: 1);
             Assert.Equal(2, p.GetComponent<BuffHudView>().buffs["GrudgeLedger_Vengeance"].number);
@@ -137,7 +135,7 @@ namespace CallaDex.Tests
         public void SuperluminalCapacitorAmplifiesSkillsByHalfTheSpeedBonusesCapped()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             var item = Game.Equip(p, "GalvoNix_08_SuperluminalCapacitor");
             Assert.Equal(1.5, p.stat.GetFinal(Kind.MagicAttackDamage), 3);
             var speed = new Values(new Value(Category.PercentPoint, Kind.SkillAttackSpeed, 0.3), new Value(Category.PercentPoint, Kind.ChargingSpeed, 0.2));
@@ -155,7 +153,7 @@ namespace CallaDex.Tests
         public void PerpetualServomotorStacksOnAlternatingHitsAndResetsOnRepeat()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             Game.Equip(p, "GalvoNix_09_PerpetualServomotor");
             Hit(p, e, Damage.MotionType.Basic);
             Hit(p, e, Damage.MotionType.Skill);
@@ -172,7 +170,7 @@ namespace CallaDex.Tests
         public void FourLeafCloverForcesCritAfterFourPlainHits()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             Game.Equip(p, "GalvoNix_10_FourLeafClover");
             for (int i = 0; i < 3; i++) Hit(p, e);
             Assert.Equal(10, Hit(p, e), 3);
@@ -186,7 +184,7 @@ namespace CallaDex.Tests
         public void ResolveSpeedsUpForThreeSecondsAfterHittingEnemyAtHalfHealth()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             var item = Game.Equip(p, "GalvoNix_11_Resolve");
             Hit(p, e, dmg: 40);
             Assert.Equal(1.0, p.stat.GetFinal(Kind.MovementSpeed), 3);
@@ -204,7 +202,7 @@ namespace CallaDex.Tests
         public void OnceABlessingRaisesCritFromBehindAndCritDamageAfterBackCrit()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 0.7)));
             Game.Equip(p, "GalvoNix_12_OnceABlessing");
             e.transform.position = new Vector3(5, 0);
@@ -219,7 +217,7 @@ namespace CallaDex.Tests
         public void CloseCombatTacticsAmplifiesHitsOnNearEnemiesOnly()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             Game.Equip(p, "GalvoNix_13_CloseCombatTactics");
             e.transform.position = new Vector3(4, 0);
             Assert.Equal(11.8, Hit(p, e), 3);
@@ -231,7 +229,7 @@ namespace CallaDex.Tests
         public void EqualityRaisesCritChanceOnFarEnemies()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             var crit = new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 0.75));
             p.stat.AttachValues(crit);
             Game.Equip(p, "GalvoNix_14_Equality");
@@ -243,7 +241,7 @@ namespace CallaDex.Tests
         public void GatheringRancorRaisesCritDamageByEnemyLostHealthCapped()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.0)));
             Game.Equip(p, "GalvoNix_15_GatheringRancor");
             Assert.Equal(15, Hit(p, e), 3);
@@ -257,7 +255,7 @@ namespace CallaDex.Tests
         public void FeatherOfProofAmplifiesAndShieldsWhileOneEnemyRemains()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             var map = new Level.Map();
             map.waveContainer.enemies.Add(e);
             Level.Map.Instance = map;
@@ -267,7 +265,7 @@ namespace CallaDex.Tests
                 Assert.True(HasBuff(p, "FeatherOfProof_Duel"));
                 Assert.Equal(12.5, Hit(p, e), 3);
                 Assert.Equal(7.5, Hit(e, p), 3);
-                map.waveContainer.enemies.Add(Enemy());
+                map.waveContainer.enemies.Add(Game.Enemy());
                 Assert.Equal(10, Hit(p, e), 3);
                 StandInLoop.Run(0.3f);
                 Assert.False(HasBuff(p, "FeatherOfProof_Duel"));
@@ -279,7 +277,7 @@ namespace CallaDex.Tests
         public void BurnedWhiteStopsCritsAndAmplifiesByCritChance()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.0)));
             Game.Equip(p, "GalvoNix_17_BurnedWhite");
             Assert.Equal(17, Hit(p, e), 3);
@@ -290,7 +288,7 @@ namespace CallaDex.Tests
         public void ClearMirrorWaterRaisesCritDamageAndCutsPlainHits()
         {
             var p = Game.Player();
-            var e = Enemy();
+            var e = Game.Enemy();
             var item = Game.Equip(p, "GalvoNix_18_ClearMirrorWater");
             Assert.Equal(7, Hit(p, e), 3);
             var crit = new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.0));

@@ -11,10 +11,8 @@ namespace CallaDex.Tests
 {
     public class Category3And4Tests
     {
-        private static Character Enemy() => new GameObject("Enemy").AddComponent<Character>();
-
         private static void Hit(Character target, double damage) =>
-            Enemy().Attack(target, new Damage(null, damage, Damage.MotionType.Basic));
+            Game.Enemy().Attack(target, new Damage(null, damage, Damage.MotionType.Basic));
 
         private static void Discard(Character player, Item item) =>
             player.playerComponents.inventory.item.Discard(item);
@@ -159,7 +157,7 @@ namespace CallaDex.Tests
             var shield = player.ability.Add(new Characters.Abilities.Shield { amount = 10, duration = 3f });
             var item = Game.Equip(player, "GalvoNix_25_TenacityPill");
             Assert.Equal(6f, shield.remainTime, 3);
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
             Assert.Equal(88, enemy.health.currentHealth, 3);
             player.ability.Remove(shield);
@@ -181,7 +179,7 @@ namespace CallaDex.Tests
             player.health.currentHealth = 100;
             player.health.Heal(5);
             Assert.Equal(0.85, player.stat.GetFinal(Kind.TakingDamage), 3);
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
             Assert.Equal(88.5, enemy.health.currentHealth, 3);
             StandInLoop.Run(10.2f);
@@ -204,7 +202,7 @@ namespace CallaDex.Tests
             var item = Game.Equip(player, "GalvoNix_27_FragileArtillery");
             Assert.Equal(50, player.health.maximumHealth, 3);
             Assert.Equal(50, player.health.shield.amount, 3);
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
             Assert.Equal(87.2, enemy.health.currentHealth, 3);
             Hit(player, 60);
@@ -292,7 +290,7 @@ namespace CallaDex.Tests
             Assert.Equal(1.25, player.stat.GetFinal(Kind.DashDistance), 3);
             var dash = new GameObject("Dash").AddComponent<Characters.Actions.Action>();
             dash.type = Characters.Actions.Action.Type.Dash;
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             player.StartAction(dash);
             player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
             player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
@@ -369,7 +367,7 @@ namespace CallaDex.Tests
         {
             var player = Game.Player();
             var item = Game.Equip(player, "GalvoNix_34_FierceTigerShot");
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             player.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1)));
             var crit = new Damage(null, 1, Damage.MotionType.Basic);
             player.Attack(enemy, crit);
@@ -400,7 +398,7 @@ namespace CallaDex.Tests
             var dash = Dash(player);
             for (int i = 0; i < 5; i++) player.StartAction(dash);
             Assert.Equal(1.8, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
             Assert.Equal(86.8, enemy.health.currentHealth, 3);
             StandInLoop.Run(3.1f);
@@ -423,14 +421,14 @@ namespace CallaDex.Tests
             var dash = Dash(player);
             dash.cooldown.time.Consume();
             player.movement.currentAirJumpCount = 1;
-            player.Attack(Enemy(), new Damage(null, 100, Damage.MotionType.Basic));
+            player.Attack(Game.Enemy(), new Damage(null, 100, Damage.MotionType.Basic));
             Assert.Equal(1, player.movement.currentAirJumpCount);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
             player.movement.isGrounded = false;
             StandInLoop.Step(0.1f);
             Assert.Equal(1.7, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
             Assert.Equal(1.7, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
-            player.Attack(Enemy(), new Damage(null, 100, Damage.MotionType.Basic));
+            player.Attack(Game.Enemy(), new Damage(null, 100, Damage.MotionType.Basic));
             Assert.Equal(0, player.movement.currentAirJumpCount);
             Assert.True(dash.cooldown.time.canUse);
 

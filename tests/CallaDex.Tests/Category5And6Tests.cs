@@ -201,7 +201,6 @@ namespace CallaDex.Tests
             Assert.True(weapons.NextWeapon());
             Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
         }
-            private static Character Enemy() => new GameObject("Enemy").AddComponent<Character>();
 
         private static Damage Hit(Character player) => new Damage(player, 10, Damage.MotionType.Basic);
 
@@ -213,7 +212,7 @@ namespace CallaDex.Tests
             Assert.Equal(1.15, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
             double chance = -1;
             player.onGiveDamage.Add(100, (ITarget t, ref Damage d) => { chance = d.criticalChance; return false; });
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             player.Attack(enemy, Hit(player));
             Assert.Equal(0, chance, 3);
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Burn));
@@ -231,7 +230,7 @@ namespace CallaDex.Tests
         {
             var player = Game.Player();
             Game.Equip(player, "GalvoNix_47_MidwinterNightsNightmare");
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Freeze) { duration = 20f });
             player.Attack(enemy, Hit(player));
             Assert.True(enemy.status.freezed);
@@ -248,7 +247,7 @@ namespace CallaDex.Tests
         {
             var player = Game.Player();
             var item = Game.Equip(player, "GalvoNix_48_HeatedHammer");
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison) { duration = 30f });
             for (int i = 0; i < 5; i++) player.Attack(enemy, Hit(player));
             Assert.False(enemy.status.stuned);
@@ -266,7 +265,7 @@ namespace CallaDex.Tests
         {
             var player = Game.Player();
             var item = Game.Equip(player, "GalvoNix_49_WholeBloodFlask");
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             enemy.health.currentHealth = 50;
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed));
             Assert.Equal(37, enemy.health.currentHealth, 3);
@@ -280,7 +279,7 @@ namespace CallaDex.Tests
         {
             var player = Game.Player();
             var item = Game.Equip(player, "GalvoNix_50_MillenniumHearth");
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Burn));
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Burn));
             Assert.Equal(1.3, player.stat.GetFinal(Kind.SkillCooldownSpeed), 3);
@@ -297,7 +296,7 @@ namespace CallaDex.Tests
         {
             var player = Game.Player();
             var item = Game.Equip(player, "GalvoNix_51_ApproachingRuin");
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             enemy.status.unstoppable.value = true;
             Assert.False(enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Crowd_Control)));
             Assert.Equal(12.5, player.Attack(enemy, Hit(player)), 3);
@@ -313,7 +312,7 @@ namespace CallaDex.Tests
         {
             var player = Game.Player();
             var item = Game.Equip(player, "GalvoNix_52_VividHues");
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison));
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison));
             Assert.Equal(5.5f, enemy.status.poison.remainTime, 3);
@@ -333,7 +332,7 @@ namespace CallaDex.Tests
         {
             var player = Game.Player();
             var item = Game.Equip(player, "GalvoNix_53_SwordMarkAfterimage");
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Burn));
             Assert.Equal(10, player.Attack(enemy, Hit(player)), 3);
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison));
@@ -349,8 +348,8 @@ namespace CallaDex.Tests
             var item = Game.Equip(player, "GalvoNix_54_BloodMist");
             player.health.currentHealth = 50;
             var bleed = new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed);
-            var first = Enemy();
-            var second = Enemy();
+            var first = Game.Enemy();
+            var second = Game.Enemy();
             for (int i = 0; i < 5; i++) { first.status.Apply(player, bleed); second.status.Apply(player, bleed); }
             Assert.Equal(1.9, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
             Assert.Equal(52, player.health.currentHealth, 3);
@@ -369,17 +368,17 @@ namespace CallaDex.Tests
             Game.Equip(player, "GalvoNix_54_BloodMist");
             Game.Equip(player, "GalvoNix_52_VividHues");
             player.health.currentHealth = 50;
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             var bleed = new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed);
-            for (int i = 0; i < 60; i++) (i % 5 == 0 ? enemy = Enemy() : enemy).status.Apply(player, bleed);
+            for (int i = 0; i < 60; i++) (i % 5 == 0 ? enemy = Game.Enemy() : enemy).status.Apply(player, bleed);
             Assert.Equal(60, player.health.currentHealth, 3);
             var poison = new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison);
-            var target = Enemy();
+            var target = Game.Enemy();
             for (int i = 0; i < 5; i++) target.status.Apply(player, poison);
             Assert.Equal(4f, target.status.poison.remainTime, 3);
 
             Services.Service.Instance.levelManager.EnterMap(new Level.Map());
-            for (int i = 0; i < 10; i++) (i % 5 == 0 ? enemy = Enemy() : enemy).status.Apply(player, bleed);
+            for (int i = 0; i < 10; i++) (i % 5 == 0 ? enemy = Game.Enemy() : enemy).status.Apply(player, bleed);
             Assert.Equal(62, player.health.currentHealth, 3);
             target.status.Apply(player, poison);
             Assert.Equal(5.5f, target.status.poison.remainTime, 3);
@@ -389,7 +388,7 @@ namespace CallaDex.Tests
         {
             var player = Game.Player();
             Game.Equip(player, "GalvoNix_48_HeatedHammer");
-            var enemy = Enemy();
+            var enemy = Game.Enemy();
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Poison) { duration = 60f });
             for (int i = 0; i < 6; i++) player.Attack(enemy, new Damage(player, 1, Damage.MotionType.Basic));
             StandInLoop.Run(4.1f);

@@ -33,6 +33,8 @@ namespace CallaDex.Tests
             return player;
         }
 
+        public static Character Enemy() => new GameObject("Enemy").AddComponent<Character>();
+
         /// <summary>Builds the registered item and puts it in the player's inventory, then runs a frame.</summary>
         public static Item Equip(Character player, string name)
         {
