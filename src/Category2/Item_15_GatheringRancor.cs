@@ -64,8 +64,9 @@ namespace CallaDex.Items.Category2
             {
                 double percent = target.character.health.percent;
                 // Max turns health above full into zero loss. Example: 35% health leaves 0.65
-                // lost, 0.65 / 0.10 ≈ 6.5, truncated to 6 steps, for a bonus of 0.48.
-                int step = (int)(Math.Max(0.0, 1.0 - percent) / 0.10);
+                // lost, 0.65 / 0.10 ≈ 6.5, truncated to 6 steps, for a bonus of 0.48. The quotient
+                // is rounded to 9 places first, so that 20% lost gives 2 steps, not 1.99999....
+                int step = (int)Math.Round(Math.Max(0.0, 1.0 - percent) / 0.10, 9);
                 // A target at 0% gives 10 steps; the cap holds it at 9, so the bonus never exceeds
                 // 0.72.
                 if (step > 9) step = 9;

@@ -245,6 +245,8 @@ namespace CallaDex.Tests
             p.stat.AttachValues(new Values(new Value(Category.PercentPoint, Kind.CriticalChance, 1.0)));
             Game.Equip(p, "GalvoNix_15_GatheringRancor");
             Assert.Equal(15, Hit(p, e), 3);
+            e.health.currentHealth = 80;
+            Assert.Equal(15.8, Hit(p, e), 3);
             e.health.currentHealth = 35;
             Assert.Equal(17.4, Hit(p, e), 3);
             e.health.currentHealth = 5;
