@@ -124,7 +124,38 @@ namespace Characters
             ability = new Abilities.CharacterAbilityManager(this);
         }
 
-        protected virtual void Update() => status.Tick(UnityEngine.Time.deltaTime);
+        /// <summary>The character's frame: statuses, then each cooldown it holds once, at its
+        /// cooldown speed, then the timed abilities, removed when their time runs out.</summary>
+        protected virtual void Update()
+        {
+            float deltaTime = UnityEngine.Time.deltaTime;
+            status.Tick(deltaTime);
+            var held = new HashSet<Cooldowns.Time>();
+            void Run(Cooldowns.Time time, Stat.Kind? speed)
+            {
+                if (time != null && held.Add(time)) time.Tick(deltaTime * (speed == null ? 1f : (float)stat.GetFinal(speed.Value)));
+            }
+            foreach (var action in actions)
+                Run(action.cooldown?.time, action.type switch
+                {
+                    Actions.Action.Type.Skill => Stat.Kind.SkillCooldownSpeed,
+                    Actions.Action.Type.Dash => Stat.Kind.DashCooldownSpeed,
+                    Actions.Action.Type.Swap => Stat.Kind.SwapCooldownSpeed,
+                    _ => (Stat.Kind?)null,
+                });
+            var inventory = playerComponents?.inventory;
+            if (inventory != null)
+            {
+                foreach (var weapon in inventory.weapon.weapons)
+                    if (weapon) foreach (var skill in weapon.currentSkills) Run(skill.action?.cooldown?.time, Stat.Kind.SkillCooldownSpeed);
+                inventory.weapon.Tick(deltaTime * (float)stat.GetFinal(Stat.Kind.SwapCooldownSpeed));
+                foreach (var essence in inventory.quintessence.items) Run(essence.cooldown?.time, Stat.Kind.EssenceCooldownSpeed);
+            }
+            var timed = new List<Abilities.IAbilityInstance>();
+            for (int i = 0; i < ability.Count; i++) timed.Add(ability[i]);
+            foreach (var instance in timed)
+                if (instance.remainTime > 0 && (instance.remainTime -= deltaTime) <= 0) ability.Remove(instance);
+        }
 
         /// <summary>One hit: critical values from the stats, give-damage handlers, the roll,
         /// the target's handlers and health, then gave-damage and killed events.</summary>
@@ -269,7 +300,7 @@ namespace Characters
         public double percent => maximumHealth > 0 ? currentHealth / maximumHealth : 0;
 
         /// <summary>Runs the take-damage handlers, then shields, then health. Returns the health
-        /// and shield taken, or -1 when a handler cancelled the hit.</summary>
+        /// lost, the shield's part left out, or -1 when a handler cancelled the hit.</summary>
         public double TakeDamage(ref Damage damage)
         {
             var original = damage;
@@ -279,7 +310,7 @@ namespace Characters
             double rest = shield.Consume(incoming);
             double before = currentHealth;
             currentHealth = before - rest;
-            double dealt = incoming - rest + (before - currentHealth);
+            double dealt = before - currentHealth;
             onTookDamage?.Invoke(original, damage, dealt);
             return dealt;
         }

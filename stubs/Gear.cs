@@ -76,7 +76,8 @@ namespace Characters.Abilities
         public abstract IAbilityInstance CreateInstance(Character owner);
     }
 
-    /// <summary>The abilities a character holds: each instance counts down and is removed at zero.</summary>
+    /// <summary>The abilities a character holds. The owner's frame runs down each instance given
+    /// a duration and removes it at zero; one without a duration stays until it is removed.</summary>
     public class CharacterAbilityManager
     {
         private readonly Character _owner;
@@ -91,6 +92,7 @@ namespace Characters.Abilities
         {
             var instance = ability.CreateInstance(_owner);
             _instances.Add(instance);
+            (instance as Shield.Instance)?.Attach();
             return instance;
         }
 
@@ -109,14 +111,19 @@ namespace Characters.Abilities
         public class Instance : IAbilityInstance, IDisposable
         {
             private readonly Character _owner;
+            private readonly double _amount;
             public float remainTime { get; set; }
 
             public Instance(Character owner, Shield ability)
             {
                 _owner = owner;
+                _amount = ability.amount;
                 remainTime = ability.duration;
-                owner.health.shield.AddOrUpdate(this, ability.amount);
             }
+
+            /// <summary>Puts up the shield once the instance is in the owner's ability list, so that
+            /// the shield's onAdd finds it there.</summary>
+            internal void Attach() => _owner.health.shield.AddOrUpdate(this, _amount);
 
             public void Dispose() => _owner.health.shield.Remove(this);
         }

@@ -98,6 +98,8 @@ namespace CallaDex.Tests
             StandInLoop.Step(0.1f);
             Assert.False(HasBuff(p, "NyxDivergence_Ready"));
             Assert.Equal(10, Hit(p, e, Damage.MotionType.Skill), 3);
+            StandInLoop.Run(5f);
+            Assert.True(HasBuff(p, "NyxDivergence_Ready"));
         }
 
         [Fact]

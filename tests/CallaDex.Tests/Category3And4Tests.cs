@@ -114,7 +114,10 @@ namespace CallaDex.Tests
             player.playerComponents.inventory.weapon.Equip(0, weapon);
             var item = Game.Equip(player, "GalvoNix_23_TearsDrop");
             skill.cooldown.time.Consume();
+            player.health.shield.AddOrUpdate("s", 20);
             Hit(player, 5);
+            Assert.Equal(10, skill.cooldown.time.remainTime, 3);
+            Hit(player, 20);
             Assert.Equal(6.5, skill.cooldown.time.remainTime, 3);
             Hit(player, 5);
             Assert.Equal(6.5, skill.cooldown.time.remainTime, 3);
@@ -156,7 +159,8 @@ namespace CallaDex.Tests
             var player = Game.Player();
             var shield = player.ability.Add(new Characters.Abilities.Shield { amount = 10, duration = 3f });
             var item = Game.Equip(player, "GalvoNix_25_TenacityPill");
-            Assert.Equal(6f, shield.remainTime, 3);
+            // The equip frame runs the shield down by 0.1 before the item doubles it.
+            Assert.Equal((3f - 0.1f) * 2, shield.remainTime, 3);
             var enemy = Game.Enemy();
             player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
             Assert.Equal(88, enemy.health.currentHealth, 3);
@@ -168,6 +172,20 @@ namespace CallaDex.Tests
             Discard(player, item);
             player.Attack(enemy, new Damage(null, 10, Damage.MotionType.Basic));
             Assert.Equal(68, enemy.health.currentHealth, 3);
+        }
+
+        [Fact]
+        public void TenacityPillDoublesALaterShieldAbilityWhichEndsAtTwiceItsTime()
+        {
+            var player = Game.Player();
+            Game.Equip(player, "GalvoNix_25_TenacityPill");
+            var shield = player.ability.Add(new Characters.Abilities.Shield { amount = 10, duration = 4f });
+            Assert.Equal(8f, shield.remainTime, 3);
+            StandInLoop.Run(7.9f);
+            Assert.True(player.health.shield.hasAny);
+            StandInLoop.Run(0.2f);
+            Assert.False(player.health.shield.hasAny);
+            Assert.Equal(0, player.ability.Count);
         }
     
         [Fact]

@@ -148,7 +148,7 @@ namespace CallaDex.Tests
             skill.type = Action.Type.Skill;
             player.StartAction(skill);
             player.StartAction(skill);
-            weapons.Tick(5.1f);
+            StandInLoop.Run(4f);
             Assert.True(weapons.swapReady);
 
             Discard(player, item);
@@ -168,11 +168,11 @@ namespace CallaDex.Tests
             Assert.Equal(1.6, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
             var enemy = new GameObject("Enemy").AddComponent<Character>();
             Assert.Equal(12.5, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
-            StandInLoop.Run(8f);
-            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
-            essence.cooldown.time.Tick(10f);
-            StandInLoop.Step(0.1f);
+            StandInLoop.Run(6.8f);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
+            Assert.Equal(12.5, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
+            StandInLoop.Run(1.2f);
+            Assert.Equal(10, player.Attack(enemy, new Damage(player, 10, Damage.MotionType.Basic)), 3);
 
             essence.Use();
             StandInLoop.Step(0.1f);

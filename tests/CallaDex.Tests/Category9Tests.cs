@@ -195,21 +195,22 @@ namespace CallaDex.Tests
             var cooldown = Skill(player, 10f).cooldown.time;
             cooldown.Consume();
             var item = Game.Equip(player, name);
+            float full = cooldown.remainTime;
             var enemy = Enemy();
             Assert.Equal(speed, player.stat.GetFinal(Kind.BasicAttackSpeed), 3);
             for (int i = 1; i < hits; i++) player.Attack(enemy, new Damage(player, 1, Damage.MotionType.Skill));
             for (int i = 1; i < hits; i++) Hit(player, enemy, 1);
-            Assert.Equal(10f, cooldown.remainTime, 3);
+            Assert.Equal(full, cooldown.remainTime, 3);
 
             Hit(player, enemy, 1);
-            Assert.Equal(10f * left, cooldown.remainTime, 3);
+            Assert.Equal(full * left, cooldown.remainTime, 3);
             Assert.Equal(dealt, Hit(player, enemy, 10), 3);
             for (int i = 0; i < hits; i++) Hit(player, enemy, 1);
-            Assert.Equal(10f * left, cooldown.remainTime, 3);
+            Assert.Equal(full * left, cooldown.remainTime, 3);
 
             StandInLoop.Run(rest + 0.1f);
             for (int i = 0; i < hits; i++) Hit(player, enemy, 1);
-            Assert.Equal(10f * left * left, cooldown.remainTime, 3);
+            Assert.Equal((full * left - rest - 0.1f) * left, cooldown.remainTime, 3);
             StandInLoop.Run(4.2f);
             Assert.Equal(10.0, Hit(player, enemy, 10), 3);
             player.playerComponents.inventory.item.Discard(item);
