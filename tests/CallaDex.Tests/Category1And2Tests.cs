@@ -83,11 +83,7 @@ namespace CallaDex.Tests
         {
             var p = Game.Player();
             var e = Game.Enemy();
-            var skill = Act(Action.Type.Skill);
-            skill.cooldown.time = new Characters.Cooldowns.Time(5f);
-            var weapon = new GameObject("Skull").AddComponent<Characters.Gear.Weapons.Weapon>();
-            weapon.currentSkills.Add(new Characters.Gear.Weapons.SkillInfo { action = skill });
-            p.playerComponents.inventory.weapon.Equip(0, weapon);
+            var skill = Game.Skill(p, 5f);
             Game.Equip(p, "GalvoNix_04_NyxDivergence");
             Assert.True(HasBuff(p, "NyxDivergence_Ready"));
             skill.cooldown.time.Consume();

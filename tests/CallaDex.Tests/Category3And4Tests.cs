@@ -107,11 +107,7 @@ namespace CallaDex.Tests
         public void TearsDropCutsSkillCooldownsOnHealthDamageEveryThreeSeconds()
         {
             var player = Game.Player();
-            var weapon = new GameObject("Weapon").AddComponent<Characters.Gear.Weapons.Weapon>();
-            var skill = new GameObject("Skill").AddComponent<Characters.Actions.Action>();
-            skill.cooldown.time = new Characters.Cooldowns.Time(10f);
-            weapon.currentSkills.Add(new Characters.Gear.Weapons.SkillInfo { action = skill });
-            player.playerComponents.inventory.weapon.Equip(0, weapon);
+            var skill = Game.Skill(player, 10f);
             var item = Game.Equip(player, "GalvoNix_23_TearsDrop");
             skill.cooldown.time.Consume();
             player.health.shield.AddOrUpdate("s", 20);

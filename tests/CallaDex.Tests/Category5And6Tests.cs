@@ -49,9 +49,7 @@ namespace CallaDex.Tests
             var player = Game.Player();
             var item = Game.Equip(player, "GalvoNix_38_IntertwinedTime");
             Assert.Equal(1.3, player.stat.GetFinal(Kind.EssenceCooldownSpeed), 3);
-            var skill = new GameObject("Skill").AddComponent<Action>();
-            skill.cooldown.time = new Characters.Cooldowns.Time(5f);
-            Skull(player, 0, Weapon.Category.Power).currentSkills.Add(new SkillInfo { action = skill });
+            var skill = Game.Skill(player, 5f);
             var essence = new GameObject("Essence").AddComponent<Quintessence>();
             player.playerComponents.inventory.quintessence.Equip(essence);
             skill.cooldown.time.Consume();
@@ -86,10 +84,8 @@ namespace CallaDex.Tests
         {
             var player = Game.Player();
             var item = Game.Equip(player, "GalvoNix_40_ForcedEntanglement");
-            var skill = new GameObject("Skill").AddComponent<Action>();
-            skill.cooldown.time = new Characters.Cooldowns.Time(5f);
+            var skill = Game.Skill(player, 5f);
             skill.cooldown.time.Consume();
-            Skull(player, 0, Weapon.Category.Power).currentSkills.Add(new SkillInfo { action = skill });
             Skull(player, 1, Weapon.Category.Speed);
             player.playerComponents.inventory.weapon.NextWeapon(true);
             Assert.Equal(3f, skill.cooldown.time.remainTime, 3);

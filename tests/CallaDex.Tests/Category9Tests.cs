@@ -113,17 +113,6 @@ namespace CallaDex.Tests
             Assert.Empty(player.GetComponent<BuffHudView>().buffs);
         }
 
-        private static Characters.Actions.Action Skill(Character player, float cooldown)
-        {
-            var skill = new GameObject("Skill").AddComponent<Characters.Actions.Action>();
-            skill.type = Characters.Actions.Action.Type.Skill;
-            skill.cooldown.time = new Characters.Cooldowns.Time(cooldown);
-            var weapon = new GameObject("Skull").AddComponent<Characters.Gear.Weapons.Weapon>();
-            weapon.currentSkills.Add(new Characters.Gear.Weapons.SkillInfo { action = skill });
-            player.playerComponents.inventory.weapon.Equip(0, weapon);
-            return skill;
-        }
-
         [Theory]
         [InlineData("GalvoNix_76_DirectiveTerminal", 1.25, 1.0, 1.0, 1.30, 4f)]
         [InlineData("GalvoNix_76_DirectiveTerminal_2", 1.55, 1.35, 1.65, 1.65, 5f)]
@@ -137,7 +126,7 @@ namespace CallaDex.Tests
             Hit(player, Enemy(), 1);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
 
-            player.StartAction(Skill(player, 5f));
+            player.StartAction(Game.Skill(player, 5f));
             StandInLoop.Run(2.9f);
             player.Attack(Enemy(), new Damage(player, 1, Damage.MotionType.Skill));
             Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
@@ -150,7 +139,7 @@ namespace CallaDex.Tests
             Hit(player, Enemy(), 1);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
 
-            player.StartAction(Skill(player, 5f));
+            player.StartAction(Game.Skill(player, 5f));
             Hit(player, Enemy(), 1);
             player.playerComponents.inventory.item.Discard(item);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.MagicAttackDamage), 3);
@@ -192,7 +181,7 @@ namespace CallaDex.Tests
             string name, double speed, int hits, float left, float rest, double dealt)
         {
             var player = Game.Player();
-            var cooldown = Skill(player, 10f).cooldown.time;
+            var cooldown = Game.Skill(player, 10f).cooldown.time;
             cooldown.Consume();
             var item = Game.Equip(player, name);
             float full = cooldown.remainTime;

@@ -35,6 +35,18 @@ namespace CallaDex.Tests
 
         public static Character Enemy() => new GameObject("Enemy").AddComponent<Character>();
 
+        /// <summary>A skill action with a cooldown, on a new weapon in the player's first slot.</summary>
+        public static Characters.Actions.Action Skill(Character player, float cooldown)
+        {
+            var skill = new GameObject("Skill").AddComponent<Characters.Actions.Action>();
+            skill.type = Characters.Actions.Action.Type.Skill;
+            skill.cooldown.time = new Characters.Cooldowns.Time(cooldown);
+            var weapon = new GameObject("Skull").AddComponent<Characters.Gear.Weapons.Weapon>();
+            weapon.currentSkills.Add(new Characters.Gear.Weapons.SkillInfo { action = skill });
+            player.playerComponents.inventory.weapon.Equip(0, weapon);
+            return skill;
+        }
+
         /// <summary>Builds the registered item and puts it in the player's inventory, then runs a frame.</summary>
         public static Item Equip(Character player, string name)
         {
