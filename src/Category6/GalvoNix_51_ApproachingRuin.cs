@@ -60,7 +60,7 @@ namespace CallaDex.Items.Category6
         /// <summary>
         /// Shared by every instance: maps an owner's instance ID to the behavior it equipped, so
         /// the static patch path can reach per-instance state. A second copy equipped on the same
-        /// owner overwrites the entry, and unequipping either copy removes it.
+        /// owner overwrites the entry, and only unequipping the copy it points at removes it.
         /// </summary>
         private static readonly Dictionary<int, Item_51_Behavior> _instancesByOwner = new Dictionary<int, Item_51_Behavior>();
         private const float VulnerableDuration = 5f;
@@ -107,7 +107,10 @@ namespace CallaDex.Items.Category6
         {
             if (Owner != null)
             {
-                _instancesByOwner.Remove(Owner.GetInstanceID());
+                if (_instancesByOwner.TryGetValue(Owner.GetInstanceID(), out var registered) && registered == this)
+                {
+                    _instancesByOwner.Remove(Owner.GetInstanceID());
+                }
                 Owner.onGiveDamage.Remove(HandleOnGiveDamage);
             }
 

@@ -85,8 +85,9 @@ namespace CallaDex.Items.Category6
                     // bonus.
                     double missingPercent = Math.Max(0, 1.0 - (currentHealth / maxHealth));
                     
-                    // 잃은 체력 20% 단위로 내림 계산 (최대 60%)
-                    int multiplierCount = (int)(missingPercent / 0.20);
+                    // 잃은 체력 20% 단위로 내림 계산 (최대 60%); rounded first so that exactly 20%
+                    // missing gives a whole step despite floating-point error.
+                    int multiplierCount = (int)Math.Round(missingPercent / 0.20, 9);
                     // Example: 50 of 100 health left gives a missing fraction of 0.5, which is 2
                     // full steps and 0.30, so damage is multiplied by 1.30. With 10 left, 4 steps
                     // reach the 0.60 cap. With 0 left, 5 steps give 0.75, which is capped to 0.60.

@@ -106,7 +106,11 @@ namespace CallaDex.Items.Category8
         {
             if (Owner != null)
             {
-                _instancesByOwner.Remove(Owner.GetInstanceID());
+                // Only this copy's own entry is removed; one pointing at another copy stays.
+                if (_instancesByOwner.TryGetValue(Owner.GetInstanceID(), out var registered) && registered == this)
+                {
+                    _instancesByOwner.Remove(Owner.GetInstanceID());
+                }
                 // Called inside the Owner check together with the registry removal; RemoveShield
                 // itself also requires a non-null Owner.
                 RemoveShield();

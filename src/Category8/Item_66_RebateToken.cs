@@ -95,7 +95,11 @@ namespace CallaDex.Items.Category8
         {
             if (Owner != null)
             {
-                _instancesByOwner.Remove(Owner.GetInstanceID());
+                // Only this copy's own entry is removed; one pointing at another copy stays.
+                if (_instancesByOwner.TryGetValue(Owner.GetInstanceID(), out var registered) && registered == this)
+                {
+                    _instancesByOwner.Remove(Owner.GetInstanceID());
+                }
                 CustomBuffHud.HideBuff(Owner, "RebateToken_Buff");
             }
 
