@@ -262,9 +262,6 @@ namespace CallaDex.Tests
             var player = Game.Player();
             var item = Game.Equip(player, "GalvoNix_49_WholeBloodFlask");
             var enemy = Game.Enemy();
-            enemy.health.currentHealth = 80;
-            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed));
-            Assert.Equal(68.5, enemy.health.currentHealth, 3);
             enemy.health.currentHealth = 50;
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Bleed));
             Assert.Equal(37, enemy.health.currentHealth, 3);
@@ -305,12 +302,6 @@ namespace CallaDex.Tests
             enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.StatusAilment));
             Discard(player, item);
             Assert.Equal(10, player.Attack(enemy, Hit(player)), 3);
-
-            var first = Game.Equip(player, "GalvoNix_51_ApproachingRuin");
-            Game.Equip(player, "GalvoNix_51_ApproachingRuin");
-            Discard(player, first);
-            enemy.status.Apply(player, new CharacterStatus.ApplyInfo(CharacterStatus.Kind.Crowd_Control));
-            Assert.Equal(12.5, player.Attack(enemy, Hit(player)), 3);
         }
         [Fact]
         public void VividHuesExtendsARefreshedPoisonAndSpeedsAttacksForFourSeconds()

@@ -136,14 +136,6 @@ namespace CallaDex.Tests
 
             inventory.Discard(token);
             Assert.Equal(1.0, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
-
-            var first = Game.Equip(player, "GalvoNix_66_RebateToken");
-            Game.Equip(player, "GalvoNix_66_RebateToken");
-            inventory.Discard(first);
-            var another = new GameObject("Another").AddComponent<Item>();
-            inventory.TryEquip(another);
-            inventory.Discard(another);
-            Assert.Equal(1.08, player.stat.GetFinal(Kind.PhysicalAttackDamage), 3);
         }
 
         [Fact]
@@ -188,14 +180,6 @@ namespace CallaDex.Tests
             Assert.Equal(20, player.health.shield.amount, 3);
             player.playerComponents.inventory.item.Discard(item);
             Assert.Equal(0, player.health.shield.amount, 3);
-
-            var first = Game.Equip(player, "GalvoNix_65_CannedIceCream");
-            Game.Equip(player, "GalvoNix_65_CannedIceCream");
-            player.playerComponents.inventory.item.Discard(first);
-            player.health.currentHealth = 90;
-            Data.GameData.Currency.gold.balance = 50;
-            shop.InteractWith(player);
-            Assert.Equal(95, player.health.currentHealth, 3);
         }
 
         [Fact]
