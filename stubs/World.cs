@@ -162,7 +162,8 @@ namespace Data
 
 namespace GameResources
 {
-    // Stand-in namespace for the game's resources: the mod imports it and calls nothing in it.
+    // Stand-in namespace for the game's resources: the gear and item references whose fields the
+    // mod's item definitions set through CustomItemReference.
     public class GearReference
     {
         public string guid;
