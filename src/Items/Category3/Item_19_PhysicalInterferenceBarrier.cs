@@ -222,7 +222,7 @@ namespace CallaDex.Items.Category3
             AttachStatBonus(_conditionalBonus);
             _bonusAttached = true;
 
-            IconSpriteSet icons = IconLoader.GetSprites(19);
+            IconSpriteSet icons = IconLoader.GetSprites(Item_19_PhysicalInterferenceBarrier.Id);
             CustomBuffHud.ShowBuff(Owner, "Barrier_SpeedBoost", icons.miniIcon, 0f, 1);
         }
 

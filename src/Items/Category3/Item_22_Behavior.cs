@@ -109,7 +109,7 @@ namespace CallaDex.Items.Category3
             else
             {
                 // _hudRemainingTime은 유지하여 UI를 갱신
-                IconSpriteSet sprites = IconLoader.GetSprites(22, false);
+                IconSpriteSet sprites = IconLoader.GetSprites(Item_22_TornBloodBag.Id, false);
                 // Refreshes the icon with the counted-down time and the rounded amount, so 12.4
                 // shows as 12.
                 CustomBuffHud.ShowBuff(Owner, "TornBloodBag_Shield", sprites.miniIcon, _hudRemainingTime, (int)System.Math.Round(_currentProvidedShield));
@@ -166,7 +166,7 @@ namespace CallaDex.Items.Category3
             _shieldExpireCoroutine = StartCoroutine(CExpireShield(ShieldDuration));
             
             // 전용 ID로 HUD 갱신
-            IconSpriteSet sprites = IconLoader.GetSprites(22, false);
+            IconSpriteSet sprites = IconLoader.GetSprites(Item_22_TornBloodBag.Id, false);
             CustomBuffHud.ShowBuff(Owner, "TornBloodBag_Shield", sprites.miniIcon, ShieldDuration, (int)System.Math.Round(_currentProvidedShield));
         }
 

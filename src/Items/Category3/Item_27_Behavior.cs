@@ -136,7 +136,7 @@ namespace CallaDex.Items.Category3
 
             if (Owner.health.shield.hasAny && Owner.health.shield.amount > 0)
             {
-                var sprites = IconLoader.GetSprites(27);
+                var sprites = IconLoader.GetSprites(Item_27_FragileArtillery.Id);
                 CustomBuffHud.ShowBuff(Owner, "FragileArtillery_Amp", sprites.miniIcon, 0f, 28);
             }
             else

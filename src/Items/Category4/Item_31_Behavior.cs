@@ -102,7 +102,7 @@ namespace CallaDex.Items.Category4
             _windowCoroutine = StartCoroutine(CWindowTimer(DashWindowDuration));
 
             // 대시 시작 시 전용 버프 아이콘 표시
-            IconSpriteSet sprites = IconLoader.GetSprites(31);
+            IconSpriteSet sprites = IconLoader.GetSprites(Item_31_LegStrengthWu.Id);
             CustomBuffHud.ShowBuff(Owner, "LegWu_Amp", sprites.miniIcon, DashWindowDuration, 30);
         }
 

@@ -86,7 +86,7 @@ namespace CallaDex.Items.Category4
             AttachStatBonus(_airBonus);
             _airBonusAttached = true;
 
-            IconSpriteSet icons = IconLoader.GetSprites(36);
+            IconSpriteSet icons = IconLoader.GetSprites(Item_36_DarkClouds.Id);
             CustomBuffHud.ShowBuff(Owner, "DarkClouds_AirPower", icons.miniIcon, 0f, 70);
         }
 
