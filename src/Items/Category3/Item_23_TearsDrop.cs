@@ -158,15 +158,15 @@ namespace CallaDex.Items.Category3
 
             // Only the weapon in weapon.current is inspected; skills of any other weapon keep
             // their cooldowns.
-            Weapon primaryWeapon = Owner.playerComponents.inventory.weapon.current;
-            if (primaryWeapon == null || primaryWeapon.currentSkills == null)
+            Weapon currentWeapon = Owner.playerComponents.inventory.weapon.current;
+            if (currentWeapon == null || currentWeapon.currentSkills == null)
             {
                 return;
             }
 
             // 장착 중인 스킬 전체 순회
             bool reducedAny = false;
-            foreach (SkillInfo skillInfo in primaryWeapon.currentSkills)
+            foreach (SkillInfo skillInfo in currentWeapon.currentSkills)
             {
                 if (skillInfo == null || skillInfo.action == null || skillInfo.action.cooldown == null)
                 {
