@@ -94,13 +94,13 @@ namespace CallaDex.Items.Category6
             // Burns applied by other characters, or applied to the owner itself, add nothing.
             if (attacker != Owner || target == null || target == Owner) return;
             
-            _stacks = Math.Min(5, _stacks + 1);
+            _stacks = Math.Min(MaxStacks, _stacks + 1);
             // One timer covers all stacks: each new burn restarts it, and when it runs out every
             // stack is lost at once rather than one at a time.
             _timer = BuffDuration;
             UpdateBonus();
 
-            var sprite = IconLoader.GetSprites(50).miniIcon;
+            var sprite = IconLoader.GetSprites(Item_50_MillenniumHearth.Id).miniIcon;
             CustomBuffHud.ShowBuff(Owner, "MillenniumHearth_Buff", sprite, BuffDuration, _stacks);
         }
 
