@@ -132,32 +132,32 @@ namespace CallaDex.Items.Category5
                 return;
             }
 
-            Values newTarget = null;
-            // A shared category outside the three listed cases leaves newTarget null, so any
+            Values newBonus = null;
+            // A shared category outside the three listed cases leaves newBonus null, so any
             // previous bonus is removed and none is attached.
             switch (main.category)
             {
                 case Weapon.Category.Power:
-                    newTarget = _powerBonus;
+                    newBonus = _powerBonus;
                     break;
                 case Weapon.Category.Balance:
-                    newTarget = _balanceBonus;
+                    newBonus = _balanceBonus;
                     break;
                 case Weapon.Category.Speed:
-                    newTarget = _speedBonus;
+                    newBonus = _speedBonus;
                     break;
             }
 
             // Returning early when the package is unchanged avoids detaching and reattaching the
             // same stats, and re-showing the HUD, on every swap between two same-category weapons.
-            if (_activeBonus == newTarget) return;
+            if (_activeBonus == newBonus) return;
 
             RemoveActiveBonus();
 
-            if (newTarget != null && Owner != null && Owner.stat != null)
+            if (newBonus != null && Owner != null && Owner.stat != null)
             {
-                AttachStatBonus(newTarget);
-                _activeBonus = newTarget;
+                AttachStatBonus(newBonus);
+                _activeBonus = newBonus;
 
                 IconSpriteSet sprites = IconLoader.GetSprites(Item_39_ResonantVibration.Id);
                 CustomBuffHud.ShowBuff(Owner, "ResonantVibration_Buff", sprites.miniIcon);
