@@ -284,7 +284,7 @@ namespace CallaDex.Items.Category9
             AttachStatBonus(_conditionalBonus);
             _bonusAttached = true;
 
-            var sprites = IconLoader.GetSprites(73, false);
+            var sprites = IconLoader.GetSprites(Item_73_EntranceBoombox.Id, false);
             CustomBuffHud.ShowBuff(Owner, "Boombox_ShieldBuff", sprites.miniIcon, 0, 0);
         }
 
@@ -462,7 +462,7 @@ namespace CallaDex.Items.Category9
 
             // Uses the upgraded icon set and a HUD key distinct from the base form's, so the two
             // forms never share a buff entry.
-            var sprites = IconLoader.GetSprites(73, true);
+            var sprites = IconLoader.GetSprites(Item_73_EntranceBoombox.Id, true);
             CustomBuffHud.ShowBuff(Owner, "BoomboxUpgraded_ShieldBuff", sprites.miniIcon, 0, 0);
         }
 
