@@ -171,7 +171,7 @@ namespace CallaDex.Items.Category9
             var sprites = IconLoader.GetSprites(Item_74_AngelsCut.Id);
             // The HUD icon is shown again with the full 3 seconds on every kill, matching the
             // refreshed expiry.
-            CustomBuffHud.ShowBuff(Owner, "AngelsCut_Buff", sprites.miniIcon, (float)BuffDuration);
+            CustomBuffHud.ShowBuff(Owner, "AngelsCut_Buff", sprites.miniIcon, BuffDuration);
         }
 
         protected override void OnUpdate()
@@ -327,7 +327,7 @@ namespace CallaDex.Items.Category9
 
             // 전용 버프 HUD 아이콘 표시
             var sprites = IconLoader.GetSprites(Item_74_AngelsCut.Id, isUpgraded: true);
-            CustomBuffHud.ShowBuff(Owner, "CaskSpirits_Buff", sprites.miniIcon, (float)BuffDuration);
+            CustomBuffHud.ShowBuff(Owner, "CaskSpirits_Buff", sprites.miniIcon, BuffDuration);
         }
 
         // 캐릭터가 데미지를 가하기 직전에 호출되는 핸들러

@@ -213,7 +213,7 @@ namespace CallaDex.Items.Category9
             }
 
             var sprites = IconLoader.GetSprites(Item_76_DirectiveTerminal.Id, isUpgraded: false);
-            CustomBuffHud.ShowBuff(Owner, "DirectiveTerminal_Buff", sprites.miniIcon, (float)BuffDuration);
+            CustomBuffHud.ShowBuff(Owner, "DirectiveTerminal_Buff", sprites.miniIcon, BuffDuration);
         }
 
         protected override void OnUpdate()
@@ -343,7 +343,7 @@ namespace CallaDex.Items.Category9
             }
 
             var sprites = IconLoader.GetSprites(Item_76_DirectiveTerminal.Id, isUpgraded: true);
-            CustomBuffHud.ShowBuff(Owner, "Hermes_Buff", sprites.miniIcon, (float)BuffDuration);
+            CustomBuffHud.ShowBuff(Owner, "Hermes_Buff", sprites.miniIcon, BuffDuration);
         }
 
         protected override void OnUpdate()
