@@ -52,8 +52,7 @@ namespace CallaDex.Items.Category9
 
             // The stat block stays empty, and every effect of this item comes from the behaviour
             // type listed in extraComponents.
-            Stat.Values stats = new Stat.Values();
-            reference.stats = stats;
+            reference.stats = new Stat.Values();
             reference.extraComponents = new Type[] { typeof(Item_77_Behavior) };
 
             return reference;
@@ -79,8 +78,7 @@ namespace CallaDex.Items.Category9
             reference.thumbnail = sprites.thumbnail;
             reference.miniIcon = sprites.miniIcon;
 
-            Stat.Values stats = new Stat.Values();
-            reference.stats = stats;
+            reference.stats = new Stat.Values();
             reference.extraComponents = new Type[] { typeof(Item_77_Upgraded_Behavior) };
 
             return reference;

@@ -48,8 +48,7 @@ namespace CallaDex.Items.Category9
             reference.thumbnail = sprites.thumbnail;
             reference.miniIcon = sprites.miniIcon;
 
-            Stat.Values stats = new Stat.Values();
-            reference.stats = stats;
+            reference.stats = new Stat.Values();
             // Attack speed is not in this stat block, because the behaviour attaches it at equip
             // time.
             reference.extraComponents = new Type[] { typeof(Item_78_Behavior) };
@@ -78,8 +77,7 @@ namespace CallaDex.Items.Category9
             reference.thumbnail = sprites.thumbnail;
             reference.miniIcon = sprites.miniIcon;
 
-            Stat.Values stats = new Stat.Values();
-            reference.stats = stats;
+            reference.stats = new Stat.Values();
             reference.extraComponents = new Type[] { typeof(Item_78_Upgraded_Behavior) };
 
             return reference;

@@ -45,8 +45,7 @@ namespace CallaDex.Items.Category9
             reference.thumbnail = sprites.thumbnail;
             reference.miniIcon = sprites.miniIcon;
 
-            Stat.Values stats = new Stat.Values();
-            reference.stats = stats;
+            reference.stats = new Stat.Values();
             // The stat block is empty here, because the physical attack bonus is attached by the
             // behaviour.
             reference.extraComponents = new Type[] { typeof(Item_79_Behavior) };
@@ -76,8 +75,7 @@ namespace CallaDex.Items.Category9
             reference.thumbnail = sprites.thumbnail;
             reference.miniIcon = sprites.miniIcon;
 
-            Stat.Values stats = new Stat.Values();
-            reference.stats = stats;
+            reference.stats = new Stat.Values();
             reference.extraComponents = new Type[] { typeof(Item_79_Upgraded_Behavior) };
 
             return reference;
