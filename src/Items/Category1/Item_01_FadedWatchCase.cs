@@ -163,7 +163,7 @@ namespace CallaDex.Items.Category1
                 _attackSpeedAttached = true;
             }
             // The HUD call repeats on every trigger, passing the fresh duration.
-            var sprites = IconLoader.GetSprites(1);
+            var sprites = IconLoader.GetSprites(Item_01_FadedWatchCase.Id);
             CustomBuffHud.ShowBuff(Owner, "FadedWatchCase_AtkSpd", sprites.miniIcon, duration);
         }
 
@@ -191,7 +191,7 @@ namespace CallaDex.Items.Category1
                 AttachStatBonus(_cooldownBonus);
                 _cooldownAttached = true;
             }
-            var sprites = IconLoader.GetSprites(1);
+            var sprites = IconLoader.GetSprites(Item_01_FadedWatchCase.Id);
             CustomBuffHud.ShowBuff(Owner, "FadedWatchCase_Cooldown", sprites.miniIcon, duration);
         }
 

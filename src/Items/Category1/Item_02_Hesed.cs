@@ -128,7 +128,7 @@ namespace CallaDex.Items.Category1
                     // never attached twice.
                     _extraBonusAttached = true;
                     AttachStatBonus(_extraBonus);
-                    var sprites = IconLoader.GetSprites(2);
+                    var sprites = IconLoader.GetSprites(Item_02_Hesed.Id);
                     CustomBuffHud.ShowBuff(Owner, "Hesed_Balance", sprites.miniIcon, 0f);
                 }
                 else if (!balanced && _extraBonusAttached)

@@ -107,7 +107,7 @@ namespace CallaDex.Items.Category1
             if (!_isEmpowered && (Time.time - _lastDamageDealtTime) >= IdleRequiredTime)
             {
                 _isEmpowered = true;
-                var sprites = IconLoader.GetSprites(3);
+                var sprites = IconLoader.GetSprites(Item_03_Defilement.Id);
                 CustomBuffHud.ShowBuff(Owner, "Defilement_Ready", sprites.miniIcon, 0f);
             }
         }

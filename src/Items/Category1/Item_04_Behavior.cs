@@ -108,7 +108,7 @@ namespace CallaDex.Items.Category1
             if (allReady && !_isSkillReadyState && !_empoweredSkillActive)
             {
                 _isSkillReadyState = true;
-                var sprites = IconLoader.GetSprites(4);
+                var sprites = IconLoader.GetSprites(Item_04_NyxDivergence.Id);
                 CustomBuffHud.ShowBuff(Owner, "NyxDivergence_Ready", sprites.miniIcon, 0f);
             }
             else if (!allReady && _isSkillReadyState)

@@ -93,7 +93,7 @@ namespace CallaDex.Items.Category2
             if (isSingleEnemy && !_isHudActive)
             {
                 _isHudActive = true;
-                var sprites = IconLoader.GetSprites(16);
+                var sprites = IconLoader.GetSprites(Item_16_FeatherOfProof.Id);
                 CustomBuffHud.ShowBuff(Owner, "FeatherOfProof_Duel", sprites.miniIcon, 0f);
             }
             else if (!isSingleEnemy && _isHudActive)

@@ -105,7 +105,7 @@ namespace CallaDex.Items.Category2
             if (Owner == null) return;
             // Converts to a whole percent for the icon, so 0.21 is shown as 21.
             int amp = (int)Math.Round(CalculateAmplification() * 100.0);
-            var sprites = IconLoader.GetSprites(17);
+            var sprites = IconLoader.GetSprites(Item_17_BurnedWhite.Id);
             CustomBuffHud.ShowBuff(Owner, "BurnedWhite_Amp", sprites.miniIcon, 0f, amp);
         }
 

@@ -74,7 +74,7 @@ namespace CallaDex.Items.Category2
             if (Owner != null)
             {
                 Owner.onGiveDamage.Add(0, HandleOnGiveDamage);
-                var sprites = IconLoader.GetSprites(18);
+                var sprites = IconLoader.GetSprites(Item_18_ClearMirrorWater.Id);
                 // The icon is shown on equip and hidden only in OnUnequipped; no hit changes it.
                 CustomBuffHud.ShowBuff(Owner, "ClearMirrorWater_Active", sprites.miniIcon, 0f);
             }
