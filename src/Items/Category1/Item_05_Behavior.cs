@@ -75,14 +75,14 @@ namespace CallaDex.Items.Category1
                 double currentPhys = Owner.stat.GetFinal(Kind.PhysicalAttackDamage);
                 double currentMag = Owner.stat.GetFinal(Kind.MagicAttackDamage);
 
-                double pureSubjectPhys = System.Math.Max(0.0, currentPhys - _lastAddedPhys);
-                // Despite its name, this is the amount added to physical: 25% of magic without its
-                // own bonus. Example: final physical 2.0 and magic 1.6 with nothing added yet give
-                // physical +0.4 and magic +0.5.
-                double newConvertedMag = System.Math.Max(0.0, currentMag - _lastAddedMag) * 0.25;
-                double newConvertedPhys = pureSubjectPhys * 0.25;
+                double basePhys = System.Math.Max(0.0, currentPhys - _lastAddedPhys);
+                // The amount added to physical: 25% of magic without its own bonus. Example: final
+                // physical 2.0 and magic 1.6 with nothing added yet give physical +0.4 and magic
+                // +0.5.
+                double newAddedPhys = System.Math.Max(0.0, currentMag - _lastAddedMag) * 0.25;
+                double newAddedMag = basePhys * 0.25;
 
-                if (System.Math.Abs(newConvertedMag - _lastAddedPhys) > 0.005 || System.Math.Abs(newConvertedPhys - _lastAddedMag) > 0.005)
+                if (System.Math.Abs(newAddedPhys - _lastAddedPhys) > 0.005 || System.Math.Abs(newAddedMag - _lastAddedMag) > 0.005)
                 {
                     if (_appliedBonus != null)
                     {
@@ -91,8 +91,8 @@ namespace CallaDex.Items.Category1
                         DetachStatBonus(_appliedBonus);
                     }
 
-                    _lastAddedPhys = newConvertedMag;
-                    _lastAddedMag = newConvertedPhys;
+                    _lastAddedPhys = newAddedPhys;
+                    _lastAddedMag = newAddedMag;
 
                     _appliedBonus = new Characters.Stat.Values(
                         new Characters.Stat.Value(Characters.Stat.Category.PercentPoint, Characters.Stat.Kind.PhysicalAttackDamage, _lastAddedPhys),
