@@ -16,28 +16,28 @@ namespace CallaDex.Items.Category1
         public static CustomItems.CustomItemReference Create()
         {
             var icons = IconLoader.GetSprites(Id);
-            var g = new CustomItems.CustomItemReference();
+            var item = new CustomItems.CustomItemReference();
 
-            g.name = ItemName;
+            item.name = ItemName;
             // A new random GUID is created on every call.
-            g.guid = Guid.NewGuid().ToString();
-            g.itemName = "오버히트";
-            g.itemDescription = "치명타 확률이 10% 증가합니다.\n100%를 초과하는 치명타 확률 1%당 치명타 데미지가 2% 증가합니다.";
-            g.itemLore = "에헤이~요만치 밖에 못 하냐";
-            g.rarity = Rarity.Unique;
-            g.prefabKeyword1 = Inscription.Key.critical; // 치명타에 적응
-            g.prefabKeyword2 = Inscription.Key.critical_damage; // 치명피해에 적응
-            g.obtainable = true;
-            g.needUnlock = false;
-            g.icon = icons.icon;
-            g.thumbnail = icons.thumbnail;
-            g.miniIcon = icons.miniIcon;
-            g.stats = new Characters.Stat.Values();
+            item.guid = Guid.NewGuid().ToString();
+            item.itemName = "오버히트";
+            item.itemDescription = "치명타 확률이 10% 증가합니다.\n100%를 초과하는 치명타 확률 1%당 치명타 데미지가 2% 증가합니다.";
+            item.itemLore = "에헤이~요만치 밖에 못 하냐";
+            item.rarity = Rarity.Unique;
+            item.prefabKeyword1 = Inscription.Key.critical; // 치명타에 적응
+            item.prefabKeyword2 = Inscription.Key.critical_damage; // 치명피해에 적응
+            item.obtainable = true;
+            item.needUnlock = false;
+            item.icon = icons.icon;
+            item.thumbnail = icons.thumbnail;
+            item.miniIcon = icons.miniIcon;
+            item.stats = new Characters.Stat.Values();
             // Both the flat crit chance bonus and the scaling crit damage are applied by
             // Item_07_Behavior.
-            g.extraComponents = new System.Type[] { typeof(Item_07_Behavior) };
+            item.extraComponents = new System.Type[] { typeof(Item_07_Behavior) };
 
-            return g;
+            return item;
         }
     }
 }

@@ -16,26 +16,26 @@ namespace CallaDex.Items.Category1
         public static CustomItems.CustomItemReference Create()
         {
             var icons = IconLoader.GetSprites(Id);
-            var g = new CustomItems.CustomItemReference();
+            var item = new CustomItems.CustomItemReference();
 
-            g.name = ItemName;
+            item.name = ItemName;
             // Each call generates a new random GUID.
-            g.guid = Guid.NewGuid().ToString();
-            g.itemName = "초아광축전";
-            g.itemDescription = "마법공격력이 50% 증가합니다.\n스킬 시전 속도 및 정신집중 속도 증가량 합계의 50%만큼 스킬 데미지가 증폭됩니다. (최대 40% 증폭)";
-            g.itemLore = "아이언맨이 아니였다고?";
-            g.rarity = Rarity.Legendary;
-            g.prefabKeyword1 = Inscription.Key.magical_adapt; // 마법에 적응
-            g.prefabKeyword2 = Inscription.Key.magical_singular_adapt_2; // 마법의 적응
-            g.obtainable = true;
-            g.needUnlock = false;
-            g.icon = icons.icon;
-            g.thumbnail = icons.thumbnail;
-            g.miniIcon = icons.miniIcon;
-            g.stats = new Characters.Stat.Values();
-            g.extraComponents = new System.Type[] { typeof(Item_08_Behavior) };
+            item.guid = Guid.NewGuid().ToString();
+            item.itemName = "초아광축전";
+            item.itemDescription = "마법공격력이 50% 증가합니다.\n스킬 시전 속도 및 정신집중 속도 증가량 합계의 50%만큼 스킬 데미지가 증폭됩니다. (최대 40% 증폭)";
+            item.itemLore = "아이언맨이 아니였다고?";
+            item.rarity = Rarity.Legendary;
+            item.prefabKeyword1 = Inscription.Key.magical_adapt; // 마법에 적응
+            item.prefabKeyword2 = Inscription.Key.magical_singular_adapt_2; // 마법의 적응
+            item.obtainable = true;
+            item.needUnlock = false;
+            item.icon = icons.icon;
+            item.thumbnail = icons.thumbnail;
+            item.miniIcon = icons.miniIcon;
+            item.stats = new Characters.Stat.Values();
+            item.extraComponents = new System.Type[] { typeof(Item_08_Behavior) };
 
-            return g;
+            return item;
         }
     }
 }

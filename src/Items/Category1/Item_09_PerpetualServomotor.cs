@@ -16,27 +16,27 @@ namespace CallaDex.Items.Category1
         public static CustomItems.CustomItemReference Create()
         {
             var icons = IconLoader.GetSprites(Id);
-            var g = new CustomItems.CustomItemReference();
+            var item = new CustomItems.CustomItemReference();
 
-            g.name = ItemName;
+            item.name = ItemName;
             // A fresh random GUID is created on each call.
-            g.guid = Guid.NewGuid().ToString();
-            g.itemName = "영구동력 서보모터";
-            g.itemDescription = "기본공격과 스킬을 번갈아 적중시킬 때마다 5초간 모든 피해가 6% 증폭됩니다.\n(최대 4중첩, 24% 증폭 / 같은 공격 유형을 2회 연속 적중시키면 중첩이 초기화됩니다.)";
-            g.itemLore = "영구동력을 모터에만 사용하다니....";
-            g.rarity = Rarity.Unique;
-            g.prefabKeyword1 = Inscription.Key.crystal_carry_over; // 계승
-            g.prefabKeyword2 = Inscription.Key.physical_adapt;     // 물리에 적응
-            g.obtainable = true;
-            g.needUnlock = false;
-            g.icon = icons.icon;
-            g.thumbnail = icons.thumbnail;
-            g.miniIcon = icons.miniIcon;
-            g.stats = new Characters.Stat.Values();
+            item.guid = Guid.NewGuid().ToString();
+            item.itemName = "영구동력 서보모터";
+            item.itemDescription = "기본공격과 스킬을 번갈아 적중시킬 때마다 5초간 모든 피해가 6% 증폭됩니다.\n(최대 4중첩, 24% 증폭 / 같은 공격 유형을 2회 연속 적중시키면 중첩이 초기화됩니다.)";
+            item.itemLore = "영구동력을 모터에만 사용하다니....";
+            item.rarity = Rarity.Unique;
+            item.prefabKeyword1 = Inscription.Key.crystal_carry_over; // 계승
+            item.prefabKeyword2 = Inscription.Key.physical_adapt;     // 물리에 적응
+            item.obtainable = true;
+            item.needUnlock = false;
+            item.icon = icons.icon;
+            item.thumbnail = icons.thumbnail;
+            item.miniIcon = icons.miniIcon;
+            item.stats = new Characters.Stat.Values();
             // The stacking and the damage boost live entirely in Item_09_Behavior.
-            g.extraComponents = new System.Type[] { typeof(Item_09_Behavior) };
+            item.extraComponents = new System.Type[] { typeof(Item_09_Behavior) };
 
-            return g;
+            return item;
         }
     }
 }
