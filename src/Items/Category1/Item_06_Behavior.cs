@@ -84,8 +84,7 @@ namespace CallaDex.Items.Category1
                 if (_buffRemainTimer > 0f)
                 {
                     // Example: two stacks give 1 + 0.15 × 2 = 1.30.
-                    double mul = 1.0 + (DamagePerStack * _stacks);
-                    damage.percentMultiplier *= mul;
+                    damage.percentMultiplier *= 1.0 + (DamagePerStack * _stacks);
                 }
             }
             return false;

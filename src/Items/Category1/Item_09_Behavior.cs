@@ -74,8 +74,7 @@ namespace CallaDex.Items.Category1
         {
             if (_stacks > 0 && _buffTimer > 0f)
             {
-                double mul = 1.0 + (StackMultiplier * _stacks);
-                damage.percentMultiplier *= mul;
+                damage.percentMultiplier *= 1.0 + (StackMultiplier * _stacks);
             }
             return false;
         }
