@@ -21,19 +21,19 @@ namespace CallaDex.Items.Category7
             var sprites = IconLoader.GetSprites(Id, false);
 
             var item = new CustomItems.CustomItemReference();
-            ((ItemReference)item).name = ItemName;
-            ((GearReference)item).guid = Guid.NewGuid().ToString();
+            item.name = ItemName;
+            item.guid = Guid.NewGuid().ToString();
             item.itemName = "오더메이드";
             // These figures mirror the constants in Item_55_Behavior.
             item.itemDescription = "스킬 시전 속도가 25% 증가합니다.\n스킬을 사용하면 2초간 이동속도가 20% 증가합니다.";
             item.itemLore = "후파우 전용 에깊수준";
-            ((GearReference)item).rarity = Rarity.Common;
-            ((ItemReference)item).prefabKeyword1 = Inscription.Key.후파우;
-            ((ItemReference)item).prefabKeyword2 = Inscription.Key.샌드위치맨;
-            ((GearReference)item).obtainable = true;
-            ((GearReference)item).needUnlock = false;
-            ((GearReference)item).icon = sprites.icon;
-            ((GearReference)item).thumbnail = sprites.thumbnail;
+            item.rarity = Rarity.Common;
+            item.prefabKeyword1 = Inscription.Key.후파우;
+            item.prefabKeyword2 = Inscription.Key.샌드위치맨;
+            item.obtainable = true;
+            item.needUnlock = false;
+            item.icon = sprites.icon;
+            item.thumbnail = sprites.thumbnail;
             item.miniIcon = sprites.miniIcon;
 
             // Empty because both effects are applied by the behavior.

@@ -22,19 +22,19 @@ namespace CallaDex.Items.Category7
             var sprites = IconLoader.GetSprites(Id, false);
 
             var item = new CustomItems.CustomItemReference();
-            ((ItemReference)item).name = ItemName;
-            ((GearReference)item).guid = Guid.NewGuid().ToString();
+            item.name = ItemName;
+            item.guid = Guid.NewGuid().ToString();
             item.itemName = "톱니바퀴 태엽";
             // The 12%, 8-second and 60% figures mirror the constants in Item_56_Behavior.
             item.itemDescription = "스킬을 사용할 때마다 8초간 물리공격력 및 마법공격력이 12% 증가합니다.\n(최대 60% 증가)";
             item.itemLore = "솔직히 시작 진동 에깊으로만 먹고 잘 안먹음";
-            ((GearReference)item).rarity = Rarity.Rare;
-            ((ItemReference)item).prefabKeyword1 = Inscription.Key.샌드위치맨;
-            ((ItemReference)item).prefabKeyword2 = Inscription.Key.앨리펀트;
-            ((GearReference)item).obtainable = true;
-            ((GearReference)item).needUnlock = false;
-            ((GearReference)item).icon = sprites.icon;
-            ((GearReference)item).thumbnail = sprites.thumbnail;
+            item.rarity = Rarity.Rare;
+            item.prefabKeyword1 = Inscription.Key.샌드위치맨;
+            item.prefabKeyword2 = Inscription.Key.앨리펀트;
+            item.obtainable = true;
+            item.needUnlock = false;
+            item.icon = sprites.icon;
+            item.thumbnail = sprites.thumbnail;
             item.miniIcon = sprites.miniIcon;
 
             // Empty because the stacked bonus is applied by the behavior.

@@ -23,22 +23,21 @@ namespace CallaDex.Items.Category8
         {
             var sprites = IconLoader.GetSprites(Id, false);
 
-            // Fields inherited from the base reference types are set through casts to those types.
             var item = new CustomItemReference();
-            ((ItemReference)item).name = ItemName;
-            ((GearReference)item).guid = Guid.NewGuid().ToString();
+            item.name = ItemName;
+            item.guid = Guid.NewGuid().ToString();
             item.itemName = "붉게 얽힌 거미집";
             item.itemDescription =
                 "비어있는 아이템 슬롯 1칸당 물리 및 마법공격력이 18% 증가하고 최대 체력이 10 증가합니다.\n" +
                 "(최대 5칸 적용: 최대 물마공 +90%, 최대 체력 +50)";
             item.itemLore = "그래 차라리 끊어내자";
-            ((GearReference)item).rarity = Rarity.Unique;
-            ((ItemReference)item).prefabKeyword1 = Inscription.Key.붉은무늬;
-            ((ItemReference)item).prefabKeyword2 = Inscription.Key.수족관;
-            ((GearReference)item).obtainable = true;
-            ((GearReference)item).needUnlock = false;
-            ((GearReference)item).icon = sprites.icon;
-            ((GearReference)item).thumbnail = sprites.thumbnail;
+            item.rarity = Rarity.Unique;
+            item.prefabKeyword1 = Inscription.Key.붉은무늬;
+            item.prefabKeyword2 = Inscription.Key.수족관;
+            item.obtainable = true;
+            item.needUnlock = false;
+            item.icon = sprites.icon;
+            item.thumbnail = sprites.thumbnail;
             item.miniIcon = sprites.miniIcon;
 
             // Left empty because the bonuses are applied at runtime by the behavior.

@@ -21,8 +21,8 @@ namespace CallaDex.Items.Category8
             var sprites = IconLoader.GetSprites(Id, false);
 
             var item = new CustomItems.CustomItemReference();
-            ((ItemReference)item).name = ItemName;
-            ((GearReference)item).guid = Guid.NewGuid().ToString();
+            item.name = ItemName;
+            item.guid = Guid.NewGuid().ToString();
             item.itemName = "봉이 인형";
             // The numbers in this text match the constants in Item_71_Behavior and the 0.7 factor
             // in the reroll patch, so they must be changed together.
@@ -30,13 +30,13 @@ namespace CallaDex.Items.Category8
                 "현재 보유한 금화 1,000당 적에게 입히는 모든 피해가 5% 증폭됩니다. (최대 5,000 금화, 25% 증폭)\n" +
                 "상점 새로고침 비용이 30% 감소합니다.";
             item.itemLore = "나는 아직 못먹어 봤다";
-            ((GearReference)item).rarity = Rarity.Legendary;
-            ((ItemReference)item).prefabKeyword1 = Inscription.Key.Gold;
-            ((ItemReference)item).prefabKeyword2 = Inscription.Key.수족관;
-            ((GearReference)item).obtainable = true;
-            ((GearReference)item).needUnlock = false;
-            ((GearReference)item).icon = sprites.icon;
-            ((GearReference)item).thumbnail = sprites.thumbnail;
+            item.rarity = Rarity.Legendary;
+            item.prefabKeyword1 = Inscription.Key.Gold;
+            item.prefabKeyword2 = Inscription.Key.수족관;
+            item.obtainable = true;
+            item.needUnlock = false;
+            item.icon = sprites.icon;
+            item.thumbnail = sprites.thumbnail;
             item.miniIcon = sprites.miniIcon;
 
             // Left empty because the effect lives entirely in the behavior and the patch.

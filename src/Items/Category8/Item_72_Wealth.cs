@@ -21,8 +21,8 @@ namespace CallaDex.Items.Category8
             var sprites = IconLoader.GetSprites(Id, false);
 
             var item = new CustomItems.CustomItemReference();
-            ((ItemReference)item).name = ItemName;
-            ((GearReference)item).guid = Guid.NewGuid().ToString();
+            item.name = ItemName;
+            item.guid = Guid.NewGuid().ToString();
             item.itemName = "부";
             // The percentages here mirror the constants and the rarity table in Item_72_Behavior;
             // keep them in step.
@@ -32,13 +32,13 @@ namespace CallaDex.Items.Category8
                 "(일반 1% / 레어 2% / 유니크 3% / 레전더리 5%, 최대 30% 증폭)\n" +
                 "단, 상점에 진입할 때마다 보유 금화의 10%를 잃습니다.";
             item.itemLore = "선택지를 30개 볼동안 먹지 못했다";
-            ((GearReference)item).rarity = Rarity.Legendary;
-            ((ItemReference)item).prefabKeyword1 = Inscription.Key.Gold;
-            ((ItemReference)item).prefabKeyword2 = Inscription.Key.보랏빛결정;
-            ((GearReference)item).obtainable = true;
-            ((GearReference)item).needUnlock = false;
-            ((GearReference)item).icon = sprites.icon;
-            ((GearReference)item).thumbnail = sprites.thumbnail;
+            item.rarity = Rarity.Legendary;
+            item.prefabKeyword1 = Inscription.Key.Gold;
+            item.prefabKeyword2 = Inscription.Key.보랏빛결정;
+            item.obtainable = true;
+            item.needUnlock = false;
+            item.icon = sprites.icon;
+            item.thumbnail = sprites.thumbnail;
             item.miniIcon = sprites.miniIcon;
 
             // Empty because the behavior applies every effect at runtime.
