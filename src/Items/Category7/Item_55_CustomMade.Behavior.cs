@@ -88,7 +88,7 @@ namespace CallaDex.Items.Category7
                     _moveSpeedAttached = true;
                 }
 
-                IconSpriteSet iconSprites = IconLoader.GetSprites(55, isUpgraded: false);
+                IconSpriteSet iconSprites = IconLoader.GetSprites(Item_55_CustomMade.Id, isUpgraded: false);
                 // Passes 2 as the duration, equal to SpeedBuffDuration.
                 CustomBuffHud.ShowBuff(Owner, "CustomMade_Speed", iconSprites.miniIcon, 2f, 0);
             }

@@ -64,7 +64,7 @@ namespace CallaDex.Items.Category7
                 // 스탯 갱신 및 HUD 버프 표시
                 UpdateBonus();
                 
-                IconSpriteSet iconSprites = IconLoader.GetSprites(56, isUpgraded: false);
+                IconSpriteSet iconSprites = IconLoader.GetSprites(Item_56_GearWheel.Id, isUpgraded: false);
                 // The HUD receives the 8-second duration and the stack count.
                 CustomBuffHud.ShowBuff(Owner, "GearWheel_Buff", iconSprites.miniIcon, BuffDuration, _stacks);
             }

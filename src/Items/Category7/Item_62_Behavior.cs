@@ -93,7 +93,7 @@ namespace CallaDex.Items.Category7
             }
             else
             {
-                var sprite = IconLoader.GetSprites(62).miniIcon;
+                var sprite = IconLoader.GetSprites(Item_62_AcceleratingFuture.Id).miniIcon;
                 // Shown with zero duration and the current count, which is 1 to 3 here, as the
                 // stack display.
                 CustomBuffHud.ShowBuff(Owner, "AcceleratingFuture_Stack", sprite, 0f, _skillUseCount);
@@ -111,7 +111,7 @@ namespace CallaDex.Items.Category7
                 _buffAttached = true;
             }
 
-            var sprite = IconLoader.GetSprites(62).miniIcon;
+            var sprite = IconLoader.GetSprites(Item_62_AcceleratingFuture.Id).miniIcon;
             CustomBuffHud.ShowBuff(Owner, "AcceleratingFuture_Buff", sprite, BuffDuration, 0);
             CustomBuffHud.HideBuff(Owner, "AcceleratingFuture_Stack");
         }

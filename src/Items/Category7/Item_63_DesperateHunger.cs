@@ -111,7 +111,7 @@ namespace CallaDex.Items.Category7
             // instead of adding to it.
             _ampExpire = UnityEngine.Time.time + AmplifiedWindow;
 
-            var sprite = IconLoader.GetSprites(63).miniIcon;
+            var sprite = IconLoader.GetSprites(Item_63_DesperateHunger.Id).miniIcon;
             CustomBuffHud.ShowBuff(Owner, "DesperateHunger_Amp", sprite, AmplifiedWindow, 0);
         }
 

@@ -123,7 +123,7 @@ namespace CallaDex.Items.Category8
                     // rather than on this one.
                     _pendingNextMapBuff = true;
 
-                    IconSpriteSet sprites = IconLoader.GetSprites(64);
+                    IconSpriteSet sprites = IconLoader.GetSprites(Item_64_ForcedWeight.Id);
                     // Zero duration shows the clear indicator without a countdown; it stays until
                     // HandleMapLoaded or RemoveBuff hides it.
                     CustomBuffHud.ShowBuff(Owner, "ForcedWeight_Clear", sprites.miniIcon, 0f, 0);
@@ -165,7 +165,7 @@ namespace CallaDex.Items.Category8
                 _buffAttached = true;
             }
 
-            IconSpriteSet sprites = IconLoader.GetSprites(64);
+            IconSpriteSet sprites = IconLoader.GetSprites(Item_64_ForcedWeight.Id);
             CustomBuffHud.ShowBuff(Owner, "ForcedWeight_Buff", sprites.miniIcon, BuffDuration, 0);
         }
 

@@ -114,7 +114,7 @@ namespace CallaDex.Items.Category8
                 AttachStatBonus(_currentBonus);
 
                 // 버프 표시
-                IconSpriteSet iconSprites = IconLoader.GetSprites(69, isUpgraded: false);
+                IconSpriteSet iconSprites = IconLoader.GetSprites(Item_69_MarkOfTheNeedleKing.Id, isUpgraded: false);
                 // The HUD entry carries the clamped count; a count of zero takes the else branch
                 // and hides it.
                 CustomBuffHud.ShowBuff(Owner, "MarkOfTheNeedleKing_Buff", iconSprites.miniIcon, 0f, _currentMaxCount);

@@ -120,7 +120,7 @@ namespace CallaDex.Items.Category8
                 AttachStatBonus(_currentBonus);
 
                 // 버프 표시
-                IconSpriteSet iconSprites = IconLoader.GetSprites(70, isUpgraded: false);
+                IconSpriteSet iconSprites = IconLoader.GetSprites(Item_70_RedTangledCobweb.Id, isUpgraded: false);
                 CustomBuffHud.ShowBuff(Owner, "RedTangledCobweb_Buff", iconSprites.miniIcon, 0f, _currentEmptySlots);
             }
             else if (Owner != null)

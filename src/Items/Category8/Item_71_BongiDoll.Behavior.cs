@@ -101,7 +101,7 @@ namespace CallaDex.Items.Category8
                 _lastUnits = currentUnits;
                 if (_lastUnits > 0)
                 {
-                    IconSpriteSet sprites = IconLoader.GetSprites(71, false);
+                    IconSpriteSet sprites = IconLoader.GetSprites(Item_71_BongiDoll.Id, false);
                     CustomBuffHud.ShowBuff(Owner, "BongiDoll_Buff", sprites.miniIcon, 0f, _lastUnits);
                 }
                 else

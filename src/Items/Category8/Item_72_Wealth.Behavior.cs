@@ -144,7 +144,7 @@ namespace CallaDex.Items.Category8
                 // Rounding absorbs floating-point error in the summed fractions, so the HUD shows
                 // a whole percent such as 16.
                 int ampPercent = (int)Math.Round(_otherItemsAmp * 100);
-                IconSpriteSet sprites = IconLoader.GetSprites(72, false);
+                IconSpriteSet sprites = IconLoader.GetSprites(Item_72_Wealth.Id, false);
                 CustomBuffHud.ShowBuff(Owner, "Wealth_Buff", sprites.miniIcon, 0f, ampPercent);
             }
             else if (Owner != null)
