@@ -89,8 +89,7 @@ namespace CallaDex.Items.Category7
                 }
 
                 IconSpriteSet iconSprites = IconLoader.GetSprites(Item_55_CustomMade.Id, isUpgraded: false);
-                // Passes 2 as the duration, equal to SpeedBuffDuration.
-                CustomBuffHud.ShowBuff(Owner, "CustomMade_Speed", iconSprites.miniIcon, 2f, 0);
+                CustomBuffHud.ShowBuff(Owner, "CustomMade_Speed", iconSprites.miniIcon, SpeedBuffDuration, 0);
             }
         }
 
