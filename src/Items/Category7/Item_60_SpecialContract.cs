@@ -288,7 +288,7 @@ namespace CallaDex.Items.Category7
                             // At about 0.0167 s per frame, 240 ready frames bring the timer to 4.0
                             // and set the flag; after that the timer stops growing.
                             _readyTimers[i] += dt;
-                            if (_readyTimers[i] >= Item_60_Behavior.OverchargeThreshold)
+                            if (_readyTimers[i] >= OverchargeThreshold)
                             {
                                 _isOvercharged[i] = true;
                                 changed = true;
