@@ -109,12 +109,12 @@ namespace CallaDex.Items.Category8
 
             // A map containing a BlackMarket.Collector object never pays out, whatever its enemies
             // or type.
-            bool _isBlackMarket = UnityEngine.Object.FindObjectOfType<Level.BlackMarket.Collector>() != null;
+            bool isBlackMarket = UnityEngine.Object.FindObjectOfType<Level.BlackMarket.Collector>() != null;
             bool hasEnemies = map.waveContainer != null && map.waveContainer.GetAllSpawnedEnemiesCount() > 0;
 
             // Beyond that check, the map qualifies if spawned enemies are still counted or if the
             // map type is Battle.
-            if (!_isBlackMarket && (hasEnemies || map.type == Map.Type.Battle))
+            if (!isBlackMarket && (hasEnemies || map.type == Map.Type.Battle))
             {
                 if (!_tookHpDamageInThisMap)
                 {
