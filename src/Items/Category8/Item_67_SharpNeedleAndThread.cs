@@ -66,7 +66,7 @@ namespace CallaDex.Items.Category8
             // computed only once, here.
             if (Data.GameData.Currency.bone != null)
             {
-                Data.GameData.Currency.bone.onEarn += HandleCurrencyChanged;
+                Data.GameData.Currency.bone.onEarn += HandleCurrencyEarn;
                 Data.GameData.Currency.bone.onConsume += HandleCurrencyConsume;
             }
             UpdateBonus();
@@ -76,7 +76,7 @@ namespace CallaDex.Items.Category8
         {
             if (Data.GameData.Currency.bone != null)
             {
-                Data.GameData.Currency.bone.onEarn -= HandleCurrencyChanged;
+                Data.GameData.Currency.bone.onEarn -= HandleCurrencyEarn;
                 Data.GameData.Currency.bone.onConsume -= HandleCurrencyConsume;
             }
 
@@ -95,7 +95,7 @@ namespace CallaDex.Items.Category8
         /// <summary>
         /// The event amount is ignored; the bonus is always recomputed from the full balance.
         /// </summary>
-        private void HandleCurrencyChanged(int amount)
+        private void HandleCurrencyEarn(int amount)
         {
             UpdateBonus();
         }

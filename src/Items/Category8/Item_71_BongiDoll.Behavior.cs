@@ -49,7 +49,7 @@ namespace CallaDex.Items.Category8
 
             if (Currency.gold != null)
             {
-                Currency.gold.onEarn += HandleGoldChanged;
+                Currency.gold.onEarn += HandleGoldEarn;
                 Currency.gold.onConsume += HandleGoldConsume;
             }
 
@@ -70,14 +70,14 @@ namespace CallaDex.Items.Category8
 
             if (Currency.gold != null)
             {
-                Currency.gold.onEarn -= HandleGoldChanged;
+                Currency.gold.onEarn -= HandleGoldEarn;
                 Currency.gold.onConsume -= HandleGoldConsume;
             }
 
             _lastUnits = -1;
         }
 
-        private void HandleGoldChanged(int amount)
+        private void HandleGoldEarn(int amount)
         {
             UpdateHud();
         }
