@@ -29,7 +29,7 @@ namespace CallaDex.Items.Category3
         // 현재 토넬로(Tornelo) 유래로 생성되어 보유 중인 방어막의 양
         private float _currentProvidedShield = 0f;
         // 방어막 만료 타이머 코루틴 핸들러
-        private Coroutine? _shieldExpireCoroutine = null;
+        private Coroutine _shieldExpireCoroutine = null;
         /// <summary>
         /// Seconds left as shown on the HUD. It is set to 15 on each new shield and counted down in
         /// OnUpdate, so HUD refreshes after damage show the time actually left rather than a fresh

@@ -56,7 +56,7 @@ namespace CallaDex.Items.Category3
     public class Item_24_Behavior : ItemBehaviorBase
     {
         // 스탯 버프 값 (물리/마법 공격력 70% 증가)
-        private Stat.Values? _buffBonus;
+        private Stat.Values _buffBonus;
         /// <summary>
         /// Guards AttachStatBonus and DetachStatBonus so the bonus is attached at most once,
         /// however many hits arrive while it is active.
@@ -68,7 +68,7 @@ namespace CallaDex.Items.Category3
         // 수행해야 하는 남은 지연 피해 틱(Tick) 횟수
         private int _remainingTicks = 0;
         // 실시간 코루틴 시뮬레이션 도구
-        private Coroutine? _staggerCoroutine = null;
+        private Coroutine _staggerCoroutine = null;
 
         protected override void Awake()
         {
@@ -158,7 +158,7 @@ namespace CallaDex.Items.Category3
         {
             if (!_buffActive)
             {
-                AttachStatBonus(_buffBonus!);
+                AttachStatBonus(_buffBonus);
                 _buffActive = true;
             }
 
@@ -174,7 +174,7 @@ namespace CallaDex.Items.Category3
         {
             if (_buffActive)
             {
-                DetachStatBonus(_buffBonus!);
+                DetachStatBonus(_buffBonus);
                 _buffActive = false;
             }
 

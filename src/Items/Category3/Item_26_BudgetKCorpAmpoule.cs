@@ -63,15 +63,15 @@ namespace CallaDex.Items.Category3
         /// </summary>
         private const float CooldownDuration = 12f;
 
-        private Stat.Values? _passiveBonus;
-        private Stat.Values? _buffTakingDamageBonus;
+        private Stat.Values _passiveBonus;
+        private Stat.Values _buffTakingDamageBonus;
 
         /// <summary>
         /// Guards the TakingDamage bonus so it is attached at most once while the buff is active.
         /// </summary>
         private bool _buffActive = false;
         private float _cooldownTimer = 0f;
-        private Coroutine? _buffCoroutine = null;
+        private Coroutine _buffCoroutine = null;
 
         protected override void Awake()
         {
@@ -86,7 +86,7 @@ namespace CallaDex.Items.Category3
         {
             // Attached on each equip and detached in OnUnequipped, so the health bonus is present
             // only while the item is equipped.
-            AttachStatBonus(_passiveBonus!);
+            AttachStatBonus(_passiveBonus);
             _cooldownTimer = 0f;
             _buffActive = false;
 
@@ -102,7 +102,7 @@ namespace CallaDex.Items.Category3
 
         protected override void OnUnequipped()
         {
-            DetachStatBonus(_passiveBonus!);
+            DetachStatBonus(_passiveBonus);
 
             if (Owner != null)
             {
@@ -167,7 +167,7 @@ namespace CallaDex.Items.Category3
         {
             if (!_buffActive)
             {
-                AttachStatBonus(_buffTakingDamageBonus!);
+                AttachStatBonus(_buffTakingDamageBonus);
                 _buffActive = true;
             }
 
@@ -179,7 +179,7 @@ namespace CallaDex.Items.Category3
         {
             if (_buffActive)
             {
-                DetachStatBonus(_buffTakingDamageBonus!);
+                DetachStatBonus(_buffTakingDamageBonus);
                 _buffActive = false;
             }
 
